@@ -204,9 +204,7 @@ public class OnlineGameManager : MonoBehaviour
 
     public void ConnectToServer()
     {
-        // Only NotConnected may start a connection; after a Disconnected state this call does
-        // nothing.
-        if (CurrentState != OnlineDefine.GameState.NotConnected) return;
+        if (CurrentState != OnlineDefine.GameState.Disconnected) return;
 
         SetState(OnlineDefine.GameState.Connecting);
         SocketIOManager.Instance.Connect();
@@ -514,6 +512,7 @@ public class OnlineGameManager : MonoBehaviour
         if (Game_Mgr.Instance?.onlineLobbyUI != null)
         {
             Game_Mgr.Instance.onlineLobbyUI.HideLoading();
+            Game_Mgr.Instance.onlineLobbyUI.gameObject.SetActive(false);
         }
 
         // 연결 오류 다이얼로그 표시 - 확인 버튼 누르면 메인화면으로

@@ -79,7 +79,7 @@ public class Page1 : MonoBehaviour
         GameObject target = null;
         target = Define.GetUIName(worldpos);
         GameObject effect = Define.CreateBullet(gameObject.transform, worldpos);
-        StartCoroutine(IEnumerators.Instance.FadeOutChildCoroutine(effect));
+        StartCoroutine(IEnumerators.Instance.FadeOutChildCoroutine(effect, 0.5f));
 
         if (null != target)
         {
