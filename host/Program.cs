@@ -116,7 +116,7 @@ public static class Program
         string pad = new string(' ', 2 + depth * 2);
         bool shown = true;
         if (button != null) sb.AppendLine($"{pad}[button] {t.name} at ({t.position.x:0},{t.position.y:0}){(button.interactable ? "" : " (disabled)")}");
-        else if (t.GetComponent<KeyButton>() != null) sb.AppendLine($"{pad}[key] {t.name} at ({t.position.x:0},{t.position.y:0})");
+        else if (t.GetComponent<KeyButton>() != null) { sb.AppendLine($"{pad}[key] {t.name} at ({t.position.x:0},{t.position.y:0})"); return; }
         else if (text != null && text.text.Length == 0) shown = false;
         else if (text != null) sb.AppendLine($"{pad}[text] {t.name}: \"{text.text.Replace("\n", "\\n")}\"");
         else if (image != null) sb.AppendLine($"{pad}[image] {t.name}");

@@ -117,9 +117,8 @@ public static class SceneBuilder
         mgr.Page_Load = load; mgr.loadingPageController = loadCtl;
 
         Set(page3o, "UICamera", cam, "Charactor", rig, "TargetAll", targetAll, "Target0", target0, "Target1", target1, "camMove", camMove);
-        Set(lobby, "noticePopup", Node("noticePopup", lobby.transform, 540, 960, 10, 10).AddComponent<NoticePopup>());
+        OnlineScene.Build(mgr, serverUrl);
         FillAll();
-        Set(lobby.GetComponentInChildren<NoticePopup>(true), "noticeUrl", (serverUrl ?? "http://game-server.example").TrimEnd('/') + "/notice");
 
         foreach (var r in roots) r.SetActive(true);
         return mgr;
@@ -239,7 +238,9 @@ public static class SceneBuilder
             "txt_shotcount", Txt("txt_shotcount", t, 180, 60, "", 300),
             "txt_totalscore", Txt("txt_totalscore", t, 540, 60, "", 300),
             "txt_score", Txt("txt_score", t, 900, 60, "", 300),
-            "txt0_score", scores, "Img_Scoreboard0", board, "Text_Timer", digits);
+            "txt0_score", scores, "Img_Scoreboard0", board, "Text_Timer", digits,
+            "Img_Scoreboard1", Img("Img_Scoreboard1", t, 540, 130, 1080, 240, false));
+        Field<GameObject>(p, "Img_Scoreboard1").SetActive(false);
     }
 
     // ---- 3D targets ----
@@ -365,10 +366,13 @@ public static class SceneBuilder
                 Txt("Text", key.transform, 20 + w * (k + 0.5f), y, rows[r][k], w - 8);
             }
         }
-        var field = Node("customInputField", go.transform, 540, 880, 10, 10).AddComponent<CustomInputField>();
+        // The records and registry keyboards type into their page's name box; the lobby sets the online one.
         Text box = page is Page4_record p4 ? p4.NameInputField.inputField : page is Page5_Regist p5 ? p5.NameInputField.inputField : null;
-        Set(field, "textComponent", box ?? Txt("textComponent", field.transform, 540, 880));
-        if (page != null) kb.customInputField = field;
+        if (box != null)
+        {
+            kb.customInputField = Node("customInputField", go.transform, 540, 880, 10, 10).AddComponent<CustomInputField>();
+            Set(kb.customInputField, "textComponent", box);
+        }
         Set(kb, "Img_ButtonSelect", Highlight(go.transform));
         go.SetActive(false);
         return kb;
@@ -476,6 +480,12 @@ public static class SceneBuilder
         }
     }
 
+    // Object arrays the code indexes; any other empty array stays empty, as Unity would have it.
+    static readonly Dictionary<string, int> ArraySizes = new Dictionary<string, int>
+    {
+        { "Text_Timer", 5 }, { "txt0_score", 10 }, { "emoteButtons", 4 }, { "emoteSprites", 4 }, { "scoreSound", 11 },
+    };
+
     static void Fill(MonoBehaviour c)
     {
         for (var t = c.GetType(); t != null && t.Assembly == typeof(Game_Mgr).Assembly && !t.IsGenericType; t = t.BaseType)
@@ -489,7 +499,14 @@ public static class SceneBuilder
                     if ((v as UnityEngine.Object) == null && !ft.IsAbstract) f.SetValue(c, Make(ft, f.Name, c.transform));
                 }
                 else if (v != null) continue;
-                else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (ft.IsArray)
+                {
+                    var et = ft.GetElementType();
+                    int n = typeof(UnityEngine.Object).IsAssignableFrom(et) && ArraySizes.TryGetValue(f.Name, out int k) ? k : 0;
+                    var arr = Array.CreateInstance(et, n);
+                    for (int i = 0; i < n; i++) arr.SetValue(Make(et, f.Name + "_" + i, c.transform), i);
+                    f.SetValue(c, arr);
+                }
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
                 else if (ft == typeof(string)) f.SetValue(c, "");
             }
@@ -578,6 +595,8 @@ public static class SceneBuilder
         t.text = text;
         return t;
     }
+
+    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, F).GetValue(o);
 
     static void Set(object o, params object[] pairs)
     {

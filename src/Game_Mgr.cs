@@ -115,6 +115,7 @@ public class Game_Mgr : MonoBehaviour
 
         UserID_Checking();
         StartCoroutine(SeriaPortCheking());
+        StartCoroutine(FullScreenCheck());
 
         LoadAllPlayData();
     }

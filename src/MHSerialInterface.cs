@@ -15,17 +15,15 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
 
     private Action<float, float, bool> m_callbackTouchEnded;
     private Action<string> m_callbackKeypadBegan;
-    private bool m_bOpen = false;
 
     public void StartA()
     {
-        m_bOpen = Device.Open();
+        Device.Open();
     }
 
     public void Release()
     {
         Device.Close();
-        m_bOpen = false;
         bIsSeriaPort = false;
     }
 
@@ -41,8 +39,6 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
 
     private void Update()
     {
-        if (!m_bOpen) return;
-
         string packet;
         while ((packet = Device.Read()) != null)
         {

@@ -16,14 +16,11 @@ namespace SerialDevice
         private static volatile bool isOpen;
         private static long idDueAt = long.MaxValue;
 
-        public static bool IsOpen => isOpen;
-
-        public static bool Open()
+        public static void Open()
         {
             packets.Clear();
             lock (gate) idDueAt = System.Environment.TickCount64 + OpenDelayMs;
             isOpen = true;
-            return true;
         }
 
         public static void Close()

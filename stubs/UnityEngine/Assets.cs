@@ -1,5 +1,5 @@
 // Stand-ins for Unity's assets and asset-like services: Resources (a registry the host/tests fill), Texture/Sprite/
-// Font/TextAsset/Material/AudioClip, AudioSource (records what it plays), AudioListener, Animator (records the state
+// Font/TextAsset/AudioClip, AudioSource (records what it plays), AudioListener, Animator (records the state
 // it is told to play) and PlayerPrefs (kept in a JSON file, written on Save and on Engine.ApplicationQuit).
 using System;
 using System.Collections.Generic;
@@ -39,32 +39,16 @@ namespace UnityEngine
                 }
             return null;
         }
-        public static T[] LoadAll<T>(string path) where T : Object =>
-            assets.Where(kv => (kv.Key == path || kv.Key.StartsWith(path.TrimEnd('/') + "/") || path == "") && kv.Value is T && Object.Alive(kv.Value)).Select(kv => (T)kv.Value).ToArray();
-        public static AsyncOperation UnloadUnusedAssets() => new DoneOperation();
-        public static void UnloadAsset(Object asset) { }
-        class DoneOperation : AsyncOperation { public override bool isDone => true; }
     }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "white" };
-        public static Texture2D blackTexture => new Texture2D(4, 4) { name = "black" };
-        public void SetPixel(int x, int y, Color c) { }
-        public Color GetPixel(int x, int y) => Color.white;
-        public void Apply() { }
     }
 
     public sealed class Sprite : Object
@@ -75,8 +59,6 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-        public Vector4 border => Vector4.zero;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
     }
@@ -86,8 +68,6 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public int fontSize { get; set; } = 14;
-        public bool dynamic => true;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
     }
 
     public class TextAsset : Object
@@ -106,23 +86,6 @@ namespace UnityEngine
         }
         public byte[] bytes => m_Bytes;
         public override string ToString() => text;
-    }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
-    public class Material : Object
-    {
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-        public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
-        public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
-        public void SetColor(string prop, Color c) { if (prop == "_Color") color = c; }
-        public Color GetColor(string prop) => color;
-        public void SetFloat(string prop, float v) { }
-        public void SetInt(string prop, int v) { }
     }
 
     public sealed class AudioClip : Object
@@ -151,8 +114,6 @@ namespace UnityEngine
         public float volume = 1f, pitch = 1f, time;
         public bool loop, mute;
         public bool playOnAwake;
-        public int priority = 128;
-        public float spatialBlend;
         float startedAt = float.NegativeInfinity, playLength;
         bool playing;
 
@@ -163,8 +124,6 @@ namespace UnityEngine
             playing = true; startedAt = Time.time; playLength = clip.length;
             Played?.Invoke(this, clip);
         }
-        public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) => Play();
         public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
         public void PlayOneShot(AudioClip c, float volumeScale)
         {
@@ -173,34 +132,20 @@ namespace UnityEngine
             Played?.Invoke(this, c);
         }
         public void Stop() => playing = false;
-        public void Pause() => playing = false;
-        public void UnPause() { if (clip != null) playing = true; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { if (clip != null) Played?.Invoke(null, clip); }
         void OnEnable() { if (playOnAwake && clip != null && !playing) Play(); }
         void OnDisable() => playing = false;
     }
 
-    public class RuntimeAnimatorController : Object { }
     public class Animator : Behaviour
     {
         /// <summary>The state last given to Play (null after Rebind or before any Play).</summary>
         public string CurrentState { get; private set; }
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        public float speed = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController;
         public void Play(string stateName) => Play(stateName, -1, 0f);
         public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
         public void Play(string stateName, int layer, float normalizedTime) => CurrentState = stateName;
-        public void Rebind() { CurrentState = null; parameters.Clear(); }
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
-        public void SetBool(string name, bool v) => parameters[name] = v;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetInteger(string name, int v) => parameters[name] = v;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetFloat(string name, float v) => parameters[name] = v;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
+        public void Rebind() => CurrentState = null;
     }
 
     public static class PlayerPrefs
@@ -224,10 +169,8 @@ namespace UnityEngine
         internal static void SaveIfLoaded() { if (store != null) Save(); }
         static void Remove(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
         public static void SetInt(string key, int v) { Remove(key); S.ints[key] = v; }
-        public static void SetFloat(string key, float v) { Remove(key); S.floats[key] = v; }
         public static void SetString(string key, string v) { Remove(key); S.strings[key] = v ?? ""; }
         public static int GetInt(string key, int def = 0) => S.ints.TryGetValue(key, out var v) ? v : def;
-        public static float GetFloat(string key, float def = 0f) => S.floats.TryGetValue(key, out var v) ? v : def;
         public static string GetString(string key, string def = "") => S.strings.TryGetValue(key, out var v) ? v : def;
         public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
         public static void DeleteKey(string key) => Remove(key);

@@ -12,23 +12,16 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
         public bool orthographic;
         public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public int cullingMask = -1;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public RenderTexture targetTexture;
         Matrix4x4? customProjection;
 
         public static Camera main => Engine.LiveBehaviours<Camera>().Where(c => c.CompareTag("MainCamera")).OrderByDescending(c => c.depth).FirstOrDefault();
-        public static Camera current => main;
         public static Camera[] allCameras => Engine.LiveBehaviours<Camera>().ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public int pixelWidth => (int)(Screen.width * rect.width);
         public int pixelHeight => (int)(Screen.height * rect.height);
@@ -43,7 +36,6 @@ namespace UnityEngine
         }
         public void ResetProjectionMatrix() => customProjection = null;
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         float Depth(Vector3 world) => -worldToCameraMatrix.MultiplyPoint3x4(world).z;
         public Vector3 WorldToScreenPoint(Vector3 p)
@@ -59,7 +51,6 @@ namespace UnityEngine
             return new Vector3((c.x / w + 1) * 0.5f, (c.y / w + 1) * 0.5f, Depth(p));
         }
         public Vector3 ScreenToViewportPoint(Vector3 s) { var pr = pixelRect; return new Vector3((s.x - pr.x) / pr.width, (s.y - pr.y) / pr.height, s.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 v) { var pr = pixelRect; return new Vector3(pr.x + v.x * pr.width, pr.y + v.y * pr.height, v.z); }
         void Unproject(Vector3 viewport, out Vector3 near, out Vector3 far)
         {
             var inv = (projectionMatrix * worldToCameraMatrix).inverse;
@@ -77,10 +68,8 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         public Ray ViewportPointToRay(Vector3 v) { Unproject(v, out var n, out var f); return new Ray(n, f - n); }
         public Ray ScreenPointToRay(Vector3 s) => ViewportPointToRay(ScreenToViewportPoint(s));
-        public void Render() { }
     }
 
-    public class RenderTexture : Texture { }
 
     public enum RigidbodyConstraints
     {
@@ -90,21 +79,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public RigidbodyConstraints constraints;
-        public bool isKinematic, useGravity = true;
-        public float mass = 1f, drag, angularDrag = 0.05f;
-        public Vector3 velocity, angularVelocity;
-    }
-
-    public struct LayerMask
-    {
-        int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask m) => m.m_Mask;
-        public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public static int NameToLayer(string n) => Array.IndexOf(names, n);
-        public static string LayerToName(int l) => l >= 0 && l < names.Length ? names[l] : "";
-        public static int GetMask(params string[] ns) { int m = 0; foreach (var n in ns) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 
     public struct RaycastHit
@@ -115,7 +89,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider => m_Collider;
         public Transform transform => m_Collider?.transform;
-        public Rigidbody rigidbody => m_Collider?.GetComponent<Rigidbody>();
     }
 
     public struct RaycastHit2D
@@ -135,8 +108,6 @@ namespace UnityEngine
     {
         public bool enabled = true, isTrigger;
         internal abstract bool Intersect(Ray ray, out float distance, out Vector3 normal);
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal static bool Slab(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float tEnter, out int axis)
         {
             tEnter = float.NegativeInfinity; float tExit = float.PositiveInfinity; axis = -1;
@@ -214,10 +185,6 @@ namespace UnityEngine
             hitInfo = hits.Count > 0 ? hits[0] : default;
             return hits.Count > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Cast(ray, maxDistance, layerMask).Count > 0;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Cast(ray, maxDistance, layerMask).ToArray();
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var hits = Cast(ray, maxDistance, layerMask);
@@ -235,7 +202,6 @@ namespace UnityEngine
         internal abstract bool Contains(Vector2 p);
         internal abstract float Area { get; }
         internal abstract bool Entry(Vector2 o, Vector2 d, out float t);
-        public bool OverlapPoint(Vector2 p) => Contains(p);
     }
 
     public class CircleCollider2D : Collider2D
@@ -299,20 +265,6 @@ namespace UnityEngine
             var h = Cast(origin, direction, distance, layerMask);
             return h.Count > 0 ? h[0] : default;
         }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Cast(origin, direction, distance, layerMask).ToArray();
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) =>
-            Colliders(layerMask).Where(c => c.Contains(point)).OrderBy(c => c.Area).FirstOrDefault();
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) =>
-            Colliders(layerMask).Where(c => c.Contains(point)).OrderBy(c => c.Area).ToArray();
     }
 
-    public struct Bounds
-    {
-        public Vector3 center, extents;
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
-        public Vector3 min => center - extents;
-        public Vector3 max => center + extents;
-        public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-    }
 }

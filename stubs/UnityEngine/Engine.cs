@@ -1,5 +1,5 @@
 // The player loop that a Unity player runs, and the control surface the host and tests drive it through.
-// Frame(dt): Time advances; Start for live components not yet started; Update; Invoke timers; coroutines
+// Frame(dt): Time advances; Start for live components not yet started; Update; coroutines
 // (null, WaitForSeconds, custom/async waits); LateUpdate; WaitForEndOfFrame coroutines; then Destroy(obj) and
 // expired Destroy(obj, t) take effect. Messages are found by reflection (private too); exceptions are logged
 // through Debug.LogException and the loop goes on.
@@ -19,9 +19,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<(Object obj, float at)> timedDestroys = new List<(Object, float)>();
-        static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float at, repeat; }
 
         /// <summary>Set by Application.Quit; the host stops when it sees it.</summary>
         public static bool QuitRequested;
@@ -33,7 +31,6 @@ namespace UnityEngine
                 foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parentInternal == null) DestroyNow(g);
             foreach (var g in objects) g.destroyed = true;
             objects.Clear(); RootTransforms.Clear(); behaviours.Clear(); coroutines.Clear();
-            destroyQueue.Clear(); timedDestroys.Clear(); invokes.Clear();
             Time.ResetClock(); Input.ResetState(); Resources.Clear(); PlayerPrefs.ResetMemory();
             Screen.ResetState(); Cursor.visible = true; Cursor.lockState = CursorLockMode.None; AudioListener.volume = 1f;
             Application.isFocused = true;
@@ -46,7 +43,6 @@ namespace UnityEngine
             Input.BeginFrame();
             RunStarts();
             foreach (var b in behaviours.ToArray()) if (b.live && b.started && !b.destroyed) Call(b, "Update");
-            RunInvokes();
             RunCoroutines(false);
             foreach (var b in behaviours.ToArray()) if (b.live && b.started && !b.destroyed) Call(b, "LateUpdate");
             RunCoroutines(true);
@@ -220,18 +216,6 @@ namespace UnityEngine
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, b); }
         }
-        internal static void SendMessage(GameObject g, string name, object value)
-        {
-            foreach (var c in g.components.ToArray())
-            {
-                if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
-                var mi = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1);
-                if (mi == null) continue;
-                try { mi.Invoke(c, mi.GetParameters().Length == 0 ? null : new[] { value }); }
-                catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, c); }
-            }
-        }
 
         // ---- destruction ----
         internal static void ScheduleDestroy(Object obj, float t)
@@ -268,7 +252,6 @@ namespace UnityEngine
         static void EndBehaviour(Behaviour b)
         {
             if (b.live) { b.live = false; Call(b, "OnDisable"); }
-            if (b is MonoBehaviour mb) { StopAllCoroutines(mb); CancelInvoke(mb, null); }
             if (b.awoken) Call(b, "OnDestroy");
             b.destroyed = true;
             behaviours.Remove(b);
@@ -381,25 +364,6 @@ namespace UnityEngine
                 if (ready) Step(co);
             }
         }
-
-        // ---- Invoke ----
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat) =>
-            invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour owner, string method) =>
-            invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == method);
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (!invokes.Contains(i) || i.at > Time.time + 1e-5f) continue;
-                if (!Object.Alive(i.owner)) { invokes.Remove(i); continue; }
-                if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
-                var mi = i.owner.GetType().GetMethod(i.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                try { mi?.Invoke(i.owner, null); }
-                catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, i.owner); }
-            }
-        }
     }
 
     public static class Time
@@ -409,11 +373,8 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
         internal static void Advance(float dt)
         {
             unscaledDeltaTime = dt; unscaledTime += dt;
@@ -436,7 +397,6 @@ namespace UnityEngine
     }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -475,10 +435,5 @@ namespace UnityEngine
     {
         bool m_Done;
         public virtual bool isDone { get => m_Done; protected set => m_Done = value; }
-        public virtual float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        protected void InvokeCompleted() => completed?.Invoke(this);
     }
 }

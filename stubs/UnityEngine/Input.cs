@@ -38,26 +38,12 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => mousePositionInternal;
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
-        public static string inputString => "";
         public static bool mousePresent => true;
         public static bool touchSupported => false;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
-        public static Touch[] touches => new Touch[0];
-        public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
-        public static string compositionString => "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
     }
 
-    public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
     public enum TouchType { Direct = 0, Indirect = 1, Stylus = 2 }
     public struct Touch
@@ -91,29 +77,14 @@ namespace UnityEngine
     }
 
     public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
-    }
 
     public static class Screen
     {
         public static int width { get; private set; } = 1080;
         public static int height { get; private set; } = 1920;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         internal static void ResetState() { width = 1080; height = 1920; fullScreen = true; sleepTimeout = SleepTimeout.SystemSetting; }
     }
 
@@ -124,29 +95,18 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16, Android = 11, IPhonePlayer = 8 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum SystemLanguage { Korean = 23, English = 10, Unknown = 43 }
 
     public static class Application
     {
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
         public static string persistentDataPath { get { var p = Path.Combine(Directory.GetCurrentDirectory(), "UserData"); Directory.CreateDirectory(p); return p; } }
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool isFocused { get; internal set; } = true;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.Korean;
-        public static string version => "1.0";
-        public static string productName => "Game";
-        public static string companyName => "";
-        public static string identifier => "";
         public static void Quit() => Engine.QuitRequested = true;
-        public static void Quit(int exitCode) => Engine.QuitRequested = true;
         public static void OpenURL(string url) { }
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
@@ -176,18 +136,9 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
         public static void LogWarning(object message) => Write(LogType.Warning, message, null);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, context);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
         public static void LogError(object message) => Write(LogType.Error, message, null);
         public static void LogError(object message, Object context) => Write(LogType.Error, message, context);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception, null);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception, context);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-        public static bool isDebugBuild => true;
     }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentInternal == null ? m_LocalScale : Vector3.Scale(parentInternal.lossyScale, m_LocalScale);
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
@@ -49,16 +49,12 @@ namespace UnityEngine
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (parentInternal != null) p = parentInternal.InverseTransformPoint(p);
             return Div(Quaternion.Inverse(m_LocalRotation) * (p - localPosition), m_LocalScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
         public Vector3 InverseTransformVector(Vector3 v)
         {
             if (parentInternal != null) v = parentInternal.InverseTransformVector(v);
@@ -66,25 +62,9 @@ namespace UnityEngine
         }
         static Vector3 Div(Vector3 a, Vector3 s) => new Vector3(s.x == 0 ? 0 : a.x / s.x, s.y == 0 ? 0 : a.y / s.y, s.z == 0 ? 0 : a.z / s.z);
 
-        public void Translate(Vector3 t) => Translate(t, Space.Self);
-        public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.World ? t : TransformDirection(t);
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
-        public void Rotate(Vector3 euler, Space relativeTo)
-        {
-            var q = Quaternion.Euler(euler);
-            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q; else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
-
         public Transform parent { get => parentInternal; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t.parentInternal != null) t = t.parentInternal; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentInternal) if (t == p) return true; return false; }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -107,7 +87,6 @@ namespace UnityEngine
             }
             Engine.OnHierarchyActiveChanged(g, before);
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
 
         List<Transform> Siblings => parentInternal != null ? parentInternal.children : Engine.RootTransforms;
         public int GetSiblingIndex() => Siblings.IndexOf(this);
@@ -132,12 +111,10 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
-    public enum Space { World = 0, Self = 1 }
 
     public class RectTransform : Transform
     {
@@ -149,7 +126,6 @@ namespace UnityEngine
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 anchoredPosition { get => m_Anchored; set => m_Anchored = value; }
-        public Vector3 anchoredPosition3D { get => new Vector3(m_Anchored.x, m_Anchored.y, m_LocalPosition.z); set { m_Anchored = value; m_LocalPosition.z = value.z; } }
 
         Rect ParentRect => parentInternal is RectTransform p ? p.rect : Rect.zero;
         Vector2 AnchorRef
@@ -174,21 +150,6 @@ namespace UnityEngine
                 return new Rect(-Vector2.Scale(m_Pivot, size), size);
             }
         }
-        public Vector2 offsetMin
-        {
-            get => m_Anchored - Vector2.Scale(m_SizeDelta, m_Pivot);
-            set { var d = value - offsetMin; m_SizeDelta -= d; m_Anchored += Vector2.Scale(d, Vector2.one - m_Pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get => m_Anchored + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-            set { var d = value - offsetMax; m_SizeDelta += d; m_Anchored += Vector2.Scale(d, m_Pivot); }
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var ps = ParentRect.size; int i = (int)axis;
-            var sd = m_SizeDelta; sd[i] = size - ps[i] * (m_AnchorMax[i] - m_AnchorMin[i]); m_SizeDelta = sd;
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -201,8 +162,5 @@ namespace UnityEngine
             var m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
     }
 }

@@ -13,8 +13,13 @@ public class OfflineJobTests : IDisposable
     [Fact]
     public void StartUp_ShowsLoadingUntilTheDeviceAnswers_ThenTheDistanceMenu()
     {
-        Engine.Reset();
+        DeviceDelayMs = 400;
         Start();
+        Assert.True(Game_Mgr.Instance.Page_Load.activeSelf);
+        Pad("S");
+        Assert.Equal(Define.GAMESTATE.GAMESTATE_NONE, State);
+        System.Threading.Thread.Sleep(500);
+        Engine.RunFor(0.2f);
         Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE2, State);
         Assert.False(Game_Mgr.Instance.Page_Load.activeSelf);
         Assert.True(Shown("Btn_3M") && Shown("Btn_10M") && Shown("CP"));
@@ -50,11 +55,20 @@ public class OfflineJobTests : IDisposable
         Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE5_REGIST, State);
         Assert.Equal(0, Define.selectedTarget);
         Shot("Btn_Back");
+        Pad("S");
+        Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE5_REGIST, State);
+        Pad("L", "S");
         Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE1, State);
-        Pad("D", "S");
+        Shot("Btn_Select_Target1");
         Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE3, State);
         Assert.Equal(1, Define.selectedTarget);
         Assert.Null(Define.shooterData);
+        Engine.RunFor(10f);
+        Pad("S", "L", "S"); // slide menu: arrow, Stop, press
+        Engine.RunFor(3f);
+        Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE1, State);
+        Pad("D", "S");
+        Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE3, State);
     }
 
     [Fact]

@@ -12,6 +12,7 @@ using UnityEngine.UI;
 public static class Play
 {
     public const string RankFile = "Output/RankData_Game101_0_5m";
+    public static int DeviceDelayMs = 0; // real time before the serial device answers its id
 
     public static Game_Mgr Start(params Define.ShooterData[] records)
     {
@@ -23,7 +24,7 @@ public static class Play
             Directory.CreateDirectory("Output");
             File.WriteAllText(RankFile, JsonConvert.SerializeObject(records));
         }
-        Device.OpenDelayMs = 0;
+        Device.OpenDelayMs = DeviceDelayMs;
         var mgr = SceneBuilder.Build(null, "TEST-1");
         Engine.RunFor(0.5f);
         return mgr;
@@ -32,6 +33,7 @@ public static class Play
     public static void End()
     {
         if (File.Exists(RankFile)) File.Delete(RankFile);
+        DeviceDelayMs = 0;
         Engine.Reset();
         if (Directory.Exists("Output/Log")) Directory.Delete("Output/Log", true);
     }
