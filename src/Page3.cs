@@ -191,8 +191,9 @@ public class Page3 : MonoBehaviour
 	private void EventSub()
 	{
 		Debug.Log("[EventSub]: subscribe gamestart()");
-		// Adds to the handler on every call, including every retry and continue. Repeated calls
-		// add GameStart again, so it runs once per subscription.
+		// Removed before it is added, so a round left before its start (NotReady, Home) does not
+		// leave a second subscription that would start the timer twice.
+		Game_Mgr.Instance.DialogPage.Page3_startHandler -= GameStart;
 		Game_Mgr.Instance.DialogPage.Page3_startHandler += GameStart;
 	}
 

@@ -497,6 +497,7 @@ public class Page4_record : MonoBehaviour
             text_avg.text = ((float)(c_score / float.Parse(c_play.ToString()))).ToString("n1");
         else
             text_avg.text = "00.00";
+        text_playcount.text = c_play.ToString();
     }
 
 
@@ -579,13 +580,13 @@ public class Page4_record : MonoBehaviour
         // No bound check here; the buttons are hidden at the ends, and ListSetting clamps a page
         // past the end.
         m_iNowPage--;
-        PageMove();
+        PageMove(ShooterLists);
     }
 
     public void Button_Right_Page()
     {
         m_iNowPage++;
-        PageMove();
+        PageMove(ShooterLists);
     }
 
     public void Button_Search()

@@ -294,7 +294,7 @@ public class Page5_Regist : MonoBehaviour
                 // sound.
                 if (!target.GetComponent<Button>().interactable)
                     return;
-                StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(btn_Start));
+                StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(target));
             }
             else if (target.name.Contains("Back_to_infos"))
             {
@@ -350,15 +350,15 @@ public class Page5_Regist : MonoBehaviour
                 case SELECTTAB.SELECTTAB_Btn_Start_noRecord:
 
                     bool getEnd = true;
-                    // The loop runs from the last row down, so the last assignment is the lowest
-                    // active row. Up from the bottom buttons therefore lands on the first visible
-                    // row. If no row is active, it lands on the add-profile button.
+                    // Up from the bottom buttons lands on the last visible row. If no row is
+                    // active, it lands on the add-profile button.
                     for (int i = Btn_RecordSelect_Text.Count() - 1; i >= 0; i--)
                     {
                         if (Btn_RecordSelect_Text[i].activeInHierarchy)
                         {
                             eSelect = (SELECTTAB)i;
                             getEnd = false;
+                            break;
                         }
                     }
 
@@ -596,6 +596,7 @@ public class Page5_Regist : MonoBehaviour
                     break;
                 case SELECTTAB.SELECTTAB_Btn_Name_InputField:
                     selectClass.ListingClass(false);
+                    eSelect = SELECTTAB.SELECTTAB_Btn_Search;
                     break;
 
 

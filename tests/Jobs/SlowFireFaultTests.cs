@@ -1,0 +1,30 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Play;
+
+/// <summary>Faults found in the slow-fire round's own code.</summary>
+public class SlowFireFaultTests : IDisposable
+{
+    public void Dispose() => End();
+
+    static float Timer() => float.Parse(string.Join("", Enumerable.Range(0, 5).Select(i => Text("Timer_" + i)))) / 100f;
+
+    [Fact]
+    public void LeavingTheReadyDialog_DoesNotMakeTheNextRoundsTimerRunTwice()
+    {
+        Start();
+        Shot("Btn_10M");
+        Pad("S", "S"); // slow fire, start without a record
+        Engine.RunFor(1f);
+        Pad("L", "S"); // still in the ready wait: NotReady goes home before the round starts
+        Engine.RunFor(3f);
+        Assert.Equal(Define.GAMESTATE.GAMESTATE_PAGE1, State);
+        Pad("S", "S");
+        Engine.RunFor(10f);
+        float t = Timer();
+        Engine.RunFor(5f);
+        Assert.InRange(t - Timer(), 4.5f, 5.5f);
+    }
+}
