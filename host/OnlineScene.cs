@@ -181,23 +181,29 @@ public static class OnlineScene
     {
         var go = I(name, null, 0, 0, w, h, false);
         for (int i = 0; i < texts.Length; i += 2) T((string)texts[i], go.transform, (float)(int)texts[i + 1], 0, "", 200);
-        I("LockIcon", go.transform, -w / 2 + 30, 0, 40, 40, false);
-        I("HostIcon", go.transform, -w / 2 + 30, 0, 40, 40, false);
-        I("ReadyIcon", go.transform, w / 2 - 170, 0, 40, 40, false);
-        if (name == "RoomListItem") B("JoinButton", go.transform, 0, 0, w, h).transform.SetAsFirstSibling();
-        if (name == "PlayerListItem") B("KickButton", go.transform, w / 2 - 70, 0, 120, 80);
+        if (name == "RoomListItem")
+        {
+            B("JoinButton", go.transform, 0, 0, w, h).transform.SetAsFirstSibling();
+            I("LockIcon", go.transform, -w / 2 + 30, 0, 40, 40, false);
+        }
+        if (name == "PlayerListItem")
+        {
+            I("HostIcon", go.transform, -w / 2 + 30, 0, 40, 40, false);
+            I("ReadyIcon", go.transform, w / 2 - 170, 0, 40, 40, false);
+            B("KickButton", go.transform, w / 2 - 70, 0, 120, 80);
+        }
         return Engine.MarkAsPrefab(go);
     }
 
-    // A scoreboard or leaderboard row: NameText, ScoreText (RankText, PointText) and a grid of 10 shot
-    // scores, each with a highlight child.
+    // A scoreboard row (NameText, ScoreText, ScoreGrid) or a leaderboard row (also RankText, PointText,
+    // ScorePanel): 10 shot scores, each with a highlight child.
     static GameObject ScoreItem(string name, string grid)
     {
         var go = I(name, null, 0, 0, 1060, 80, false);
-        T("RankText", go.transform, -470, 0, "", 80);
+        if (grid == "ScorePanel") T("RankText", go.transform, -470, 0, "", 80);
         T("NameText", go.transform, -330, 0, "", 220);
         T("ScoreText", go.transform, -170, 0, "", 100);
-        T("PointText", go.transform, 460, 0, "", 120);
+        if (grid == "ScorePanel") T("PointText", go.transform, 460, 0, "", 120);
         var g = N(grid, go.transform, 150, 0, 600, 80);
         for (int i = 0; i < 10; i++) I("Highlight", T("Shot_" + (i + 1), g.transform, -120 + i * 56, 0, "", 54).transform, -120 + i * 56, 0, 54, 54, false).SetActive(false);
         return Engine.MarkAsPrefab(go);
@@ -208,9 +214,11 @@ public static class OnlineScene
         const float size = 260;
         var go = N(name, parent, x, y, size, size);
         var mask = I("Mask", go.transform, x, y, size, size, false);
-        N("BulletParent", mask.transform, x, y, size, size);
-        I("BottomBg", go.transform, x, y - size / 2 - 25, size, 50, false);
+        var bullets = N("BulletParent", mask.transform, x, y, size, size);
+        var bg = I("BottomBg", go.transform, x, y - size / 2 - 25, size, 50, false);
         var cu = go.AddComponent<CloseupTarget>();
+        cu.mask = mask; cu.bulletParents = bullets; cu.BottomBg = bg.GetComponent<Image>();
+        cu.indicator = I("indicator", go.transform, x - size / 2 + 20, y + size / 2 - 20, 30, 30, false);
         cu.playerNickText = T("playerNickText", go.transform, x, y + size / 2 + 20, "", size);
         cu.curScoreText = T("curScoreText", go.transform, x - 60, y - size / 2 - 25, "", 120);
         cu.totalScoreText = T("totalScoreText", go.transform, x + 60, y - size / 2 - 25, "", 120);

@@ -81,12 +81,11 @@ public static class OnlineDefine
     }
     
     /// <summary>
-    /// The name comes from MHSerialInterface.userID, not from the PlayerPrefs key that
-    /// SavePlayerName writes to.
+    /// The name SavePlayerName stored; the launcher's user id before any was stored.
     /// </summary>
     public static string GetSavedPlayerName()
     {
-        return MHSerialInterface.userID;
+        return PlayerPrefs.GetString(GetPrefsKey("PlayerName"), MHSerialInterface.userID);
     }
 
     /// <summary>保存玩家名字到PlayerPrefs（再生服自动隔离）</summary>

@@ -279,9 +279,8 @@ public class Page3_Online : MonoBehaviour
         SetScreenState(ScreenState.Playing);
         SetupResultButtons();
 
-        // Subscribe to OnlineGameManager events
+        // OnlineGameManager events: OnEnable (SetActive above) has subscribed them
         InitializeEmoteSystem();
-        SubscribeToOnlineEvents();
 
         // If gamePreparing event was already received, start handling it
         // (called before Page3 initialization)
@@ -1907,7 +1906,7 @@ public class Page3_Online : MonoBehaviour
             }
 
             // Result title (victory/defeat/tie/early end)
-            bool isVictory = gameOverData.leaderboard.Count > 0 &&
+            bool isVictory = !gameOverData.isTie && gameOverData.leaderboard.Count > 0 &&
                              gameOverData.leaderboard[0].playerId == myId;
 
             if (txt_resultTitle != null)

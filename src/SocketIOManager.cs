@@ -226,8 +226,10 @@ public class SocketIOManager : MonoBehaviour
 
         if (!connected)
         {
-            HandleDisconnect();
-            yield break;
+            // The websocket failed: Engine.IO long polling takes over (StartPolling reports its own failure).
+            usePolling = true;
+            yield return StartPolling();
+            if (pollingCoroutine == null) yield break;
         }
 
         // 백엔드가 40 핸드셰이크를 보내면 HandleMessage에서 처리함
@@ -529,11 +531,6 @@ public class SocketIOManager : MonoBehaviour
             {
                 Debug.Log("[SOCKET] Reconnection successful");
                 reconnectAttempts = 0;
-            }
-            else if (reconnectAttempts >= maxReconnectAttempts)
-            {
-                Debug.Log("[SOCKET] Max reconnect attempts reached after routine");
-                StartCoroutine(CheckConnectionErrorAndNotify(isInitial: false));
             }
         }
     }
