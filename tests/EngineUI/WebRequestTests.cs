@@ -14,15 +14,6 @@ namespace Tests.EngineUI
     {
         private class Runner : MonoBehaviour { }
 
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         private static void Wait(UnityWebRequest r)
         {
             for (int i = 0; i < 500 && !r.isDone; i++) Thread.Sleep(10);
@@ -31,7 +22,7 @@ namespace Tests.EngineUI
         [Fact]
         public void PostReachesServerAndConnectionErrorIsReported()
         {
-            int port = FreePort();
+            int port = Online.FreePort();
             string url = $"http://127.0.0.1:{port}/";
             using var listener = new HttpListener();
             listener.Prefixes.Add(url);
@@ -73,7 +64,7 @@ namespace Tests.EngineUI
             Assert.Equal(404, get.responseCode);
             listener.Stop();
 
-            var refused = UnityWebRequest.Get($"http://127.0.0.1:{FreePort()}/");
+            var refused = UnityWebRequest.Get($"http://127.0.0.1:{Online.FreePort()}/");
             refused.timeout = 5;
             refused.SendWebRequest();
             Wait(refused);

@@ -39,7 +39,7 @@ public static class Play
     }
 
     // Game statics outlive a scene; a fresh process would start with these values.
-    static void ResetStatics()
+    public static void ResetStatics()
     {
         foreach (var f in typeof(Define).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);

@@ -188,16 +188,7 @@ public static class Online
         // The game's async void socket loops must not count as the test's own pending work.
         SynchronizationContext.SetSynchronizationContext(null);
         Engine.Reset();
-        foreach (var f in typeof(Define).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-        Define.cameraheight = 350;
-        Define.target0size = new float[5];
-        Define.target1size = new float[4];
-        Define.BulletList = new List<GameObject>();
-        Define.TargetBulletList = new List<GameObject>();
-        Define.TargetPaperList = new List<GameObject>();
-        Define.ShooterList_0_5m = new List<Define.ShooterData>();
-        MHSerialInterface.bIsSeriaPort = false;
+        Play.ResetStatics();
         ClearDispatcher();
         PlayerPrefs.FilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "online-tests-prefs-" + Environment.ProcessId + ".json");
         File.Delete(PlayerPrefs.FilePath);

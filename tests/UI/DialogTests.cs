@@ -18,15 +18,6 @@ namespace Tests.UI
             return text;
         }
 
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         private static NoticePopup NewNotice(string url)
         {
             var root = new GameObject("NoticePopup", typeof(RectTransform));
@@ -141,12 +132,12 @@ namespace Tests.UI
             Engine.Reset();
             PlayerPrefs.DeleteKey("NoticeLastShown");
 
-            NoticePopup failed = NewNotice($"http://127.0.0.1:{FreePort()}/notice");
+            NoticePopup failed = NewNotice($"http://127.0.0.1:{Online.FreePort()}/notice");
             Fetch(failed);
             failed.ShowIfNeeded();
             Assert.False(failed.IsActive);
 
-            string url = $"http://127.0.0.1:{FreePort()}/";
+            string url = $"http://127.0.0.1:{Online.FreePort()}/";
             using var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
