@@ -458,7 +458,7 @@ public static class SceneBuilder
 
     static AudioClip[] Clips(params string[] names) => names.Select(n => Asset<AudioClip>(n)).ToArray();
 
-    static T Asset<T>(string name) where T : UnityEngine.Object
+    internal static T Asset<T>(string name) where T : UnityEngine.Object
     {
         var a = (T)Activator.CreateInstance(typeof(T), true);
         a.name = name;
@@ -554,7 +554,7 @@ public static class SceneBuilder
         return p;
     }
 
-    static GameObject Node(string name, Transform parent, float x, float y, float w, float h)
+    internal static GameObject Node(string name, Transform parent, float x, float y, float w, float h)
     {
         var go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent, false);
@@ -570,7 +570,7 @@ public static class SceneBuilder
         rt.position = new Vector3(x, y, 0);
     }
 
-    static GameObject Img(string name, Transform parent, float x, float y, float w, float h, bool raycast)
+    internal static GameObject Img(string name, Transform parent, float x, float y, float w, float h, bool raycast)
     {
         var go = Node(name, parent, x, y, w, h);
         go.AddComponent<Image>().raycastTarget = raycast;
@@ -587,7 +587,7 @@ public static class SceneBuilder
 
     static GameObject Highlight(Transform t) => Img("Img_ButtonSelect", t, 0, 0, 10, 10, false);
 
-    static Text Txt(string name, Transform parent, float x, float y, string text = "", float w = 400)
+    internal static Text Txt(string name, Transform parent, float x, float y, string text = "", float w = 400)
     {
         var go = Node(name, parent, x, y, w, 80);
         var t = go.AddComponent<Text>();
@@ -596,9 +596,9 @@ public static class SceneBuilder
         return t;
     }
 
-    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, F).GetValue(o);
+    internal static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, F).GetValue(o);
 
-    static void Set(object o, params object[] pairs)
+    internal static void Set(object o, params object[] pairs)
     {
         for (int i = 0; i < pairs.Length; i += 2)
         {
@@ -606,7 +606,9 @@ public static class SceneBuilder
             for (var t = o.GetType(); f == null && t != null; t = t.BaseType)
                 f = t.GetField((string)pairs[i], F);
             if (f == null) throw new MissingFieldException(o.GetType().Name, (string)pairs[i]);
-            f.SetValue(o, pairs[i + 1]);
+            var v = pairs[i + 1];
+            if (v is GameObject g && typeof(Component).IsAssignableFrom(f.FieldType)) v = g.GetComponent(f.FieldType);
+            f.SetValue(o, v);
         }
     }
 }
