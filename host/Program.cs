@@ -1,5 +1,5 @@
 // The start: builds the scene, runs frames paced to real time (60 a second) and takes commands from
-// standard input, one a line: key NAME | pad KEY | touch X Y | mouse X Y | mouse down|up | wait SECONDS | screen | quit.
+// standard input, one a line: key NAME | type TEXT | pad KEY | touch X Y | mouse X Y | mouse down|up | wait SECONDS | screen | quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -70,6 +70,7 @@ public static class Program
             switch (a[0].ToLowerInvariant())
             {
                 case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); break;
+                case "type": Engine.TypeText(line.Trim().Substring(4).Trim()); break;
                 case "pad": SerialDevice.Device.Key(a[1].ToUpperInvariant()); break;
                 case "touch": SerialDevice.Device.Touch(F(a[1]), F(a[2])); break;
                 case "mouse":
@@ -79,7 +80,7 @@ public static class Program
                 case "wait": waitUntil = now + F(a[1]); break;
                 case "screen": Console.Write(ScreenText()); break;
                 case "quit": return false;
-                default: Console.WriteLine("? commands: key NAME, pad KEY, touch X Y, mouse X Y, mouse down|up, wait S, screen, quit"); break;
+                default: Console.WriteLine("? commands: key NAME, type TEXT, pad KEY, touch X Y, mouse X Y, mouse down|up, wait S, screen, quit"); break;
             }
         }
         catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)

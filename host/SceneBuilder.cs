@@ -87,7 +87,7 @@ public static class SceneBuilder
         var grid = Node("ShotGrid", page3.transform, 900, 1650, 300, 500).AddComponent<ShotGrid>();
         grid.shotInfoPrefab = ShotInfoPrefab();
         var pop = Node("ScorePop", c, 540, 1500, 200, 120).AddComponent<ScorePop>();
-        for (int i = 1; i <= 11; i++) Txt("Pop_" + i, pop.transform, 540, 1500, i.ToString());
+        for (int i = 1; i <= 11; i++) Txt("Pop_" + i, pop.transform, 540, 1500, i.ToString()).gameObject.AddComponent<PopEvents>();
         var slide = Slide(c);
         var dialog = Dialog(c, target0, target1);
         var kb = Keyboard("Keyboard", c, page4);
@@ -154,7 +154,7 @@ public static class SceneBuilder
         p.Info = Txt("Info", t, 540, 1830, "", 900);
         p.btn_Class = Btn("Class", t, 170, 1680, p.Button_Class, 220, 110);
         p.NameInputField = InputBox(t, 480, 1680);
-        p.btn_Search = Btn("Btn_Search", t, 780, 1680, p.Button_Search, 200, 110);
+        p.btn_Search = Btn("Btn_Search", t, 780, 1680, p.NameInputField.CheckInputField, 200, 110);
         p.btn_AddProfile = Btn("btn_AddProfile", t, 960, 1680, p.Button_AddUser, 200, 110);
         var rows = new GameObject[8];
         for (int i = 0; i < rows.Length; i++)
@@ -626,4 +626,14 @@ public class SlideEvents : MonoBehaviour
         if (state != last) { last = state; t = 0; if (state == "RightSlide") return; }
         if (last == "RightSlide" && t < 0.3f && (t += Time.deltaTime) >= 0.3f) GetComponent<SlideButton>().AnimationPause();
     }
+}
+
+// Stands in for the score label's enable-time clip: the label shows for a moment, then hides itself.
+public class PopEvents : MonoBehaviour
+{
+    float t;
+
+    void OnEnable() => t = 0;
+
+    void Update() { if ((t += Time.deltaTime) >= 1f) gameObject.SetActive(false); }
 }

@@ -197,6 +197,7 @@ namespace UnityEngine.UI
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         private bool m_Focused;
+        private bool m_AllSelected;
 
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
@@ -219,7 +220,25 @@ namespace UnityEngine.UI
             }
         }
 
-        public void ActivateInputField() => m_Focused = true;
+        // Focus selects the whole text, so the first typing replaces it.
+        public void ActivateInputField() { m_Focused = true; m_AllSelected = true; }
+
+        // While focused, takes what was typed this frame: characters are appended, '\b' deletes the last one.
+        private void Update()
+        {
+            if (!m_Focused || Input.inputString.Length == 0) return;
+            string s = m_AllSelected ? "" : m_Text;
+            m_AllSelected = false;
+            foreach (char c in Input.inputString) s = c != '\b' ? s + c : s.Length > 0 ? s.Substring(0, s.Length - 1) : s;
+            text = s;
+        }
+
+        // A hidden field gives up the selection, so the next Select() focuses it again.
+        private void OnDisable()
+        {
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject) EventSystem.current.SetSelectedGameObject(null);
+        }
+
         public void DeactivateInputField()
         {
             if (!m_Focused) return;

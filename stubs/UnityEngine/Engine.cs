@@ -55,6 +55,7 @@ namespace UnityEngine
             for (int i = 0; i < n && !QuitRequested; i++) Frame(dt);
         }
         public static void PressKey(KeyCode key) => Input.Press(key);
+        public static void TypeText(string text) => Input.TypeText(text);
         public static void SetKey(KeyCode key, bool held) => Input.SetHeld(key, held);
         public static void SetMouse(Vector3 screenPos) => Input.mousePositionInternal = screenPos;
         public static void SetMouseButton(int button, bool held) => Input.SetHeld(KeyCode.Mouse0 + button, held);

@@ -1,5 +1,5 @@
 // Stand-ins for Unity's Input, KeyCode, Touch, Screen, Cursor, Application and Debug.
-// Input is set by the host/tests through Engine (PressKey, SetKey, SetMouse, SetMouseButton, Click).
+// Input is set by the host/tests through Engine (PressKey, TypeText, SetKey, SetMouse, SetMouseButton, Click).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,9 +11,11 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> prev = new HashSet<KeyCode>(), wanted = new HashSet<KeyCode>();
         static readonly List<KeyCode> pressQueue = new List<KeyCode>();
+        static string typedQueue = "";
         internal static Vector3 mousePositionInternal;
 
-        internal static void Press(KeyCode k) => pressQueue.Add(k);
+        internal static void Press(KeyCode k) { pressQueue.Add(k); if (k == KeyCode.Backspace) typedQueue += "\b"; }
+        internal static void TypeText(string text) => typedQueue += text;
         internal static void SetHeld(KeyCode k, bool h) { if (h) wanted.Add(k); else wanted.Remove(k); }
         internal static void BeginFrame()
         {
@@ -24,10 +26,12 @@ namespace UnityEngine
             down.UnionWith(pressQueue);
             foreach (var k in prev) if (!held.Contains(k)) up.Add(k);
             pressQueue.Clear();
+            inputString = typedQueue; typedQueue = "";
         }
         internal static void ResetState()
         {
             held.Clear(); down.Clear(); up.Clear(); prev.Clear(); wanted.Clear(); pressQueue.Clear();
+            inputString = typedQueue = "";
             mousePositionInternal = Vector3.zero;
         }
 
@@ -37,6 +41,8 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+        /// <summary>The characters typed this frame; Backspace is '\b'.</summary>
+        public static string inputString { get; private set; } = "";
         public static Vector3 mousePosition => mousePositionInternal;
         public static bool mousePresent => true;
         public static bool touchSupported => false;

@@ -74,13 +74,13 @@ public class OfflineJobTests : IDisposable
     [Fact]
     public void Registry_ListsPagesSelectsDeletesCreatesAndOpensRecords()
     {
-        var recs = Enumerable.Range(0, 10).Select(i => Rec("P" + i, 1, 90 - i)).Append(Rec("P0", 1, 10)).ToArray();
+        var recs = Enumerable.Range(0, 10).Select(i => Rec("P" + i, 1, 90 - i)).Append(Rec("P0", 2, 10)).ToArray();
         Start(recs);
         Shot("Btn_10M");
         Shot("Btn_Select_Target0");
         Assert.Equal(new[] { "P0", "P1", "P2", "P3", "P4", "P5", "P6", "P7" }, Texts("Page5_Regist", "Name"));
         Shot("Right_Page");
-        Assert.Equal(new[] { "P8", "P9" }, Texts("Page5_Regist", "Name"));
+        Assert.Equal(new[] { "P8", "P9", "P0" }, Texts("Page5_Regist", "Name"));
         Shot("Left_Page");
 
         // Select P1: its info page with the graphs; delete it with the warning, which saves.
@@ -94,6 +94,25 @@ public class OfflineJobTests : IDisposable
         Assert.DoesNotContain(Saved(), r => r.Name == "P1");
         Assert.False(Shown("Playerinfo"));
         Assert.Equal(8, Texts("Page5_Regist", "Name").Length);
+
+        // Search: an unknown name leaves the row that confirms it; a saved name lists only its rows, a
+        // chosen rank narrows them too, and a narrowed row opens that shooter.
+        Shot("Name_InputField");
+        foreach (var k in new[] { "Key_Z", "Key_ENTER" }) Shot(k);
+        Shot("Btn_Search");
+        Assert.StartsWith("Confirm name", Texts("Page5_Regist", "Name").Single());
+        Shot("Name_InputField");
+        foreach (var k in new[] { "Key_BACKSPACE", "Key_P", "Key_0", "Key_ENTER" }) Shot(k);
+        Shot("Btn_Search");
+        Assert.Equal(new[] { "P0", "P0" }, Texts("Page5_Regist", "Name"));
+        Shot("Class");
+        Shot("Class_2");
+        Shot("Btn_Search");
+        Assert.Equal(new[] { "P0" }, Texts("Page5_Regist", "Name"));
+        Shot("PlayerData_0");
+        Assert.Equal(2, Define.shooterData.Class);
+        Assert.Equal("10.0", Obj("my_TopScore").transform.GetChild(0).GetComponent<Text>().text);
+        Shot("Back_to_infos");
 
         // Create NEW by shots on the keyboard, then start with it.
         Shot("btn_AddProfile");

@@ -46,7 +46,8 @@ public class OnlineFaultTests : IClassFixture<NodeServer>, IDisposable
         Start(server.Url, "J-NAME");
         ToLobby();
         Shot("EditNameButton");
-        Find("nameEditDialog").GetComponentInChildren<UnityEngine.UI.InputField>().text = "BOB";
+        Engine.TypeText("BOB");
+        Frames(2);
         Shot("ConfirmNameButton");
         Assert.True(Until(() => Text("playerNameText") == "BOB", 5));
         Shot("BackButton");

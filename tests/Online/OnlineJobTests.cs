@@ -84,6 +84,49 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
         Assert.True(Until(() => Text("logText").Contains(": YO"), 5));
     }
 
+    [Fact]
+    public void EditName_TypedOnTheMachineKeyboard_ReplacesTheName_LobbyAndOtherPlayersSeeIt()
+    {
+        WaitOutEarlierRooms();
+        using var raw = new Raw(server.Url, "R-NAME");
+        raw.Emit("create_room", new { roomName = "ECHO", maxPlayers = 2 });
+        Start(server.Url, "J-NAME-EDIT");
+        ToLobby();
+        Shot("EditNameButton");
+        Engine.TypeText("Ace Kim");
+        Frames(2);
+        Shot("ConfirmNameButton");
+        Assert.True(Until(() => Text("playerNameText") == "Ace Kim", 5));
+        var item = Engine.AllObjects.First(g => g.activeInHierarchy && g.name == "RoomNameText" && g.GetComponent<UnityEngine.UI.Text>().text == "ECHO");
+        var join = item.transform.parent.Find("JoinButton").position;
+        Shot(join.x, join.y);
+        Assert.True(Until(() => raw.Got("player_joined"), 5));
+        Assert.Equal("Ace Kim", (string)raw.Last("player_joined")["player"]["name"]);
+    }
+
+    [Fact]
+    public void EditName_DeletedToEmpty_ShowsTheEnterNameError_AndSendsNothing()
+    {
+        Start(server.Url, "J-NAME-EMPTY");
+        ToLobby();
+        string name = Text("playerNameText");
+        int sent = 0;
+        Action<LogType, string> count = (t, m) => { if (m.Contains("update_name")) sent++; };
+        UnityEngine.Debug.Logged += count;
+        try
+        {
+            Shot("EditNameButton");
+            Engine.PressKey(KeyCode.Backspace);
+            Frames(2);
+            Shot("ConfirmNameButton");
+            Frames(30);
+        }
+        finally { UnityEngine.Debug.Logged -= count; }
+        Assert.Equal(Loc.Get("lobby.enter_name"), Text("errorText"));
+        Assert.Equal(0, sent);
+        Assert.Equal(name, Text("playerNameText"));
+    }
+
     // The host joins the raw client's room, gets ready; the raw client starts; both are ready to play.
     static void IntoMatch(Raw raw, string url, string machine, string roomName)
     {
