@@ -17,6 +17,14 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
     // Rooms of earlier tests leave the list once their players' grace (2 s) is over; a shot on a row must not race that.
     static void WaitOutEarlierRooms() => System.Threading.Thread.Sleep(2200);
 
+    // A shot on the join button of the listed room whose name text matches.
+    static void ShotJoin(Func<string, bool> roomText)
+    {
+        var item = Engine.AllObjects.First(g => g.activeInHierarchy && g.name == "RoomNameText" && roomText(g.GetComponent<UnityEngine.UI.Text>().text));
+        var join = item.transform.parent.Find("JoinButton").position;
+        Shot(join.x, join.y);
+    }
+
     [Fact]
     public void Connect_LogsIn_LobbyShowsNoticeNameAndPoints()
     {
@@ -68,9 +76,7 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
         raw.Emit("create_room", new { roomName = "BRAVO", maxPlayers = 2, password = "7" });
         Start(server.Url, "J-JOIN");
         ToLobby();
-        var item = Engine.AllObjects.First(g => g.activeInHierarchy && g.name == "RoomNameText" && g.GetComponent<UnityEngine.UI.Text>().text.StartsWith("BRAVO"));
-        var join = item.transform.parent.Find("JoinButton").position;
-        Shot(join.x, join.y);
+        ShotJoin(t => t.StartsWith("BRAVO"));
         Assert.True(Shown("passwordDialog"));
         Shot("PasswordDialogInputField");
         Type("7");
@@ -97,9 +103,7 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
         Frames(2);
         Shot("ConfirmNameButton");
         Assert.True(Until(() => Text("playerNameText") == "Ace Kim", 5));
-        var item = Engine.AllObjects.First(g => g.activeInHierarchy && g.name == "RoomNameText" && g.GetComponent<UnityEngine.UI.Text>().text == "ECHO");
-        var join = item.transform.parent.Find("JoinButton").position;
-        Shot(join.x, join.y);
+        ShotJoin(t => t == "ECHO");
         Assert.True(Until(() => raw.Got("player_joined"), 5));
         Assert.Equal("Ace Kim", (string)raw.Last("player_joined")["player"]["name"]);
     }
@@ -134,9 +138,7 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
         raw.Emit("create_room", new { roomName, maxPlayers = 2 });
         Start(url, machine);
         ToLobby();
-        var item = Engine.AllObjects.First(g => g.activeInHierarchy && g.name == "RoomNameText" && g.GetComponent<UnityEngine.UI.Text>().text == roomName);
-        var join = item.transform.parent.Find("JoinButton").position;
-        Shot(join.x, join.y);
+        ShotJoin(t => t == roomName);
         Assert.True(Until(() => Shown("roomPanel"), 5));
         Shot("ReadyButton");
         Assert.True(Until(() => raw.Got("player_ready_changed"), 5));
