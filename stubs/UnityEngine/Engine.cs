@@ -1,5 +1,5 @@
 // The player loop that a Unity player runs, and the control surface the host and tests drive it through.
-// Frame(dt): Time advances; Start for live components not yet started; Update; coroutines
+// Frame(dt): Time advances; awaits of earlier frames resume (main-thread context); Start for live components not yet started; Update; coroutines
 // (null, WaitForSeconds, custom/async waits); LateUpdate; WaitForEndOfFrame coroutines; then Destroy(obj) and
 // expired Destroy(obj, t) take effect. Messages are found by reflection (private too); exceptions are logged
 // through Debug.LogException and the loop goes on.
@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -24,6 +25,26 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit; the host stops when it sees it.</summary>
         public static bool QuitRequested;
 
+        // As in Unity, an await begun in a frame resumes on the main thread, early in a later frame. A new scene
+        // gets a new context, so the work awaited by the last one never resumes.
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly Queue<(SendOrPostCallback callback, object state)> posted = new Queue<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) { lock (posted) posted.Enqueue((d, state)); }
+            internal void Run()
+            {
+                for (int n = Count(); n > 0; n--)
+                {
+                    (SendOrPostCallback callback, object state) work;
+                    lock (posted) work = posted.Dequeue();
+                    try { work.callback(work.state); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+            int Count() { lock (posted) return posted.Count; }
+        }
+        static MainThreadContext context = new MainThreadContext();
+
         // ---- control surface ----
         public static void Reset()
         {
@@ -31,6 +52,7 @@ namespace UnityEngine
                 foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parentInternal == null) DestroyNow(g);
             foreach (var g in objects) g.destroyed = true;
             objects.Clear(); RootTransforms.Clear(); behaviours.Clear(); coroutines.Clear();
+            context = new MainThreadContext();
             Time.ResetClock(); Input.ResetState(); Resources.Clear(); PlayerPrefs.ResetMemory();
             Screen.ResetState(); Cursor.visible = true; Cursor.lockState = CursorLockMode.None; AudioListener.volume = 1f;
             Application.isFocused = true;
@@ -39,14 +61,21 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime)
         {
-            Time.Advance(deltaTime);
-            Input.BeginFrame();
-            RunStarts();
-            foreach (var b in behaviours.ToArray()) if (b.live && b.started && !b.destroyed) Call(b, "Update");
-            RunCoroutines(false);
-            foreach (var b in behaviours.ToArray()) if (b.live && b.started && !b.destroyed) Call(b, "LateUpdate");
-            RunCoroutines(true);
-            ProcessDestroys();
+            var outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                Time.Advance(deltaTime);
+                Input.BeginFrame();
+                context.Run();
+                RunStarts();
+                foreach (var b in behaviours.ToArray()) if (b.live && b.started && !b.destroyed) Call(b, "Update");
+                RunCoroutines(false);
+                foreach (var b in behaviours.ToArray()) if (b.live && b.started && !b.destroyed) Call(b, "LateUpdate");
+                RunCoroutines(true);
+                ProcessDestroys();
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(outer); }
         }
         public static void RunFrames(int n, float dt = 1f / 60f) { for (int i = 0; i < n && !QuitRequested; i++) Frame(dt); }
         public static void RunFor(float seconds, float dt = 1f / 60f)
