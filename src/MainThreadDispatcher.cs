@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -19,10 +20,11 @@ public class MainThreadDispatcher : MonoBehaviour {
     }
     
     private void Update() {
-        // The whole queue is drained under the lock, so an action that calls Enqueue itself is
-        // safe (the lock is re-entrant) and runs in the same frame.
+        // Only the actions queued before the drain run under the lock; an action that calls Enqueue
+        // itself is safe (the lock is re-entrant) and runs in the next frame.
         lock (actionQueue) {
-            while (actionQueue.Count > 0) {
+            int count = actionQueue.Count;
+            while (count-- > 0) {
                 var action = actionQueue.Dequeue();
 
                 action?.Invoke();
@@ -31,15 +33,15 @@ public class MainThreadDispatcher : MonoBehaviour {
     }
     
     public static void Enqueue(Action action) {
-
-        // Creating the instance lazily is only valid from the main thread, because GameObject
-        // creation is a Unity API call.
-        if (instance == null) {
-            instance = new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
-        }
-        
         lock (actionQueue) {
             actionQueue.Enqueue(action);
+        }
+
+        // Creating the instance lazily is only valid from the main thread (the one with Unity's
+        // synchronization context), because GameObject creation is a Unity API call; an action
+        // queued from a worker waits for the next main-thread Enqueue or the scene's dispatcher.
+        if (instance == null && SynchronizationContext.Current != null) {
+            instance = new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
         }
     }
     

@@ -86,6 +86,7 @@ public class OnlineGameManager : MonoBehaviour
     // ========== Coroutines ==========
     private Coroutine roundTimerCoroutine;
     private Coroutine breakTimerCoroutine;
+    private Coroutine delaySetPageCoroutine;
     /// <summary>
     /// One shared wait object is reused for every game over delay.
     /// </summary>
@@ -950,12 +951,12 @@ public class OnlineGameManager : MonoBehaviour
 
         // Results are shown after the 5 second realtime wait, so the last shot and round end can
         // stay on screen before the state flips to GameResult.
-        StartCoroutine(DelaySetPage(gameOverData));
+        delaySetPageCoroutine = StartCoroutine(DelaySetPage(gameOverData));
     }
 
     /// <summary>
-    /// This coroutine is not kept in a field, so ResetGameState does not stop it; a reset during
-    /// the wait still ends in GameResult.
+    /// Kept in a field so ResetGameState stops it; a reset during the wait (lobby, room, kick or
+    /// disconnect) is not overridden by GameResult.
     /// </summary>
     IEnumerator DelaySetPage(OnlineDefine.GameOverData gameOverData)
     {
@@ -1227,6 +1228,7 @@ public class OnlineGameManager : MonoBehaviour
         playerShots.Clear();
         StopRoundTimer();
         StopBreakTimer();
+        if (delaySetPageCoroutine != null) StopCoroutine(delaySetPageCoroutine);
     }
 
     #endregion

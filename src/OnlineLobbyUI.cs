@@ -1628,6 +1628,7 @@ public class OnlineLobbyUI : MonoBehaviour
             {
                 UpdatePlayerName();
                 if (nameEditDialog != null) nameEditDialog.SetActive(false);
+                SetScreenState(ScreenState.Lobby);
             }
             else
             {
@@ -1665,6 +1666,11 @@ public class OnlineLobbyUI : MonoBehaviour
         else if (rankingPanel != null && rankingPanel.activeInHierarchy == true)
         {
             SetScreenState(ScreenState.Ranking);
+            return;
+        }
+        else if (nameEditDialog != null && nameEditDialog.activeInHierarchy == true)
+        {
+            SetScreenState(ScreenState.NameEdit);
             return;
         }
         else
@@ -1764,6 +1770,7 @@ public class OnlineLobbyUI : MonoBehaviour
     private void OnStartGameFailed(string message)
     {
         HideLoading();
+        SetScreenState(ScreenState.Room);
         // Use MessagePopup for game start failure (MatchAndPlay failure should show popup)
         if (messagePopup != null)
         {

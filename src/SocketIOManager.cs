@@ -180,7 +180,7 @@ public class SocketIOManager : MonoBehaviour
         Debug.Log($"[SOCKET] WebSocket URL: {url}");
 
         // WebSocket 연결
-        webSocket = new WebSocketConnection();
+        WebSocketConnection connection = webSocket = new WebSocketConnection();
         bool connected = false;
         bool connectionAttemptDone = false;
 
@@ -207,9 +207,10 @@ public class SocketIOManager : MonoBehaviour
             onClose: () =>
             {
                 Debug.Log("[SOCKET] WebSocket closed");
-                // Any close, including one caused by a failed handshake, goes through
-                // HandleDisconnect. Its Disconnected-state guard keeps the reconnect logic from
-                // running twice for one drop.
+                // Any close of the current socket, including one caused by a failed handshake,
+                // goes through HandleDisconnect. Its Disconnected-state guard keeps the reconnect
+                // logic from running twice for one drop; a replaced socket's late close is ignored.
+                if (webSocket != connection) return;
                 HandleDisconnect();
             }
         ));

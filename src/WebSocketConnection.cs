@@ -62,17 +62,22 @@ public class WebSocketConnection {
     
     /// <summary>
     /// Runs on the thread pool after the first await; every callback goes through the dispatcher
-    /// because Unity objects may only be touched on the main thread.
+    /// because Unity objects may only be touched on the main thread. The loop keeps its own
+    /// socket, token and callbacks, so a Connect made while it unwinds is not reported closed.
     /// </summary>
     private async void StartReceiveLoop() {
         byte[] buffer = new byte[4096];
         List<byte> messageBuffer = new List<byte>();
+        ClientWebSocket socket = this.socket;
+        CancellationToken token = cts.Token;
+        Action<string> onMessage = this.onMessage;
+        Action onClose = this.onClose;
         
         try {
-            while (socket != null && socket.State == WebSocketState.Open) {
+            while (socket.State == WebSocketState.Open) {
                 WebSocketReceiveResult result = await socket.ReceiveAsync(
                     new ArraySegment<byte>(buffer), 
-                    cts.Token
+                    token
                 );
 
                 if (result.MessageType == WebSocketMessageType.Close) {
@@ -188,9 +193,11 @@ public class WebSocketConnection {
             }
 
             socket?.Dispose();
+            cts?.Dispose();
         }
         catch { }
         
         socket = null;
+        cts = null;
     }
 }

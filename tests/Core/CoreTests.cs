@@ -130,6 +130,21 @@ namespace CoreTests
         }
 
         [Fact]
+        public void Dispatcher_AnActionQueuedByAnotherRunsInTheNextFrame()
+        {
+            Engine.Reset();
+            new GameObject("MainThreadDispatcher").AddComponent<MainThreadDispatcher>();
+            int runs = 0;
+            void Poll() { if (++runs < 100) MainThreadDispatcher.Enqueue(Poll); }
+            MainThreadDispatcher.Enqueue(Poll);
+            Engine.RunFrames(1);
+            Assert.Equal(1, runs);
+            Engine.RunFrames(2);
+            Assert.Equal(3, runs);
+            Engine.Reset();
+        }
+
+        [Fact]
         public void Serial_DeliversTouchAndKeyOnMainThread()
         {
             Engine.Reset();

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static Online;
 
-/// <summary>Online faults once mended: a tie's result title, and the edited name used at the next login.</summary>
+/// <summary>Online faults once mended: a tie's result title, a refused start, and the edited name used at the next login.</summary>
 public class OnlineFaultTests : IClassFixture<NodeServer>, IDisposable
 {
     readonly NodeServer server;
@@ -15,7 +15,7 @@ public class OnlineFaultTests : IClassFixture<NodeServer>, IDisposable
     static Define.GAMESTATE State => Define.eNowGameState;
 
     [Fact]
-    public void Tie_NobodyFiresInEitherRound_HostListedFirstSeesDraw()
+    public void Tie_NobodyFiresInEitherRound_HostListedFirstSeesDraw_ThenARefusedStartLeavesTheRoomKeypadWorking()
     {
         Start(server.Url, "J-TIE");
         ToLobby();
@@ -37,6 +37,18 @@ public class OnlineFaultTests : IClassFixture<NodeServer>, IDisposable
         Assert.True(Until(() => Shown("resultPanel"), 15));
         Assert.True((bool)raw.Last("game_over")["isTie"]);
         Assert.Equal(Loc.Get("game.draw"), Text("txt_resultTitle"));
+
+        // Back in the room, the other player ready but still on the results: the server refuses the start, and the
+        // room's keypad works again once the message shows.
+        Shot("Btn_ReturnToRoom");
+        Assert.True(Until(() => Shown("roomPanel"), 5));
+        raw.Emit("set_ready", new { isReady = true });
+        Assert.True(Until(() => OnlineGameManager.Instance.AreAllPlayersReady(), 5));
+        Shot("StartButton");
+        Settle();
+        Assert.Equal(Define.GAMESTATE.GAMESTATE_ONLINE_LOBBY, State);
+        Pad("U", "U", "U", "S");
+        Assert.Contains((string)raw.Player["name"], Text("kickConfirmText"));
     }
 
     [Fact]

@@ -103,6 +103,9 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
         Frames(2);
         Shot("ConfirmNameButton");
         Assert.True(Until(() => Text("playerNameText") == "Ace Kim", 5));
+        Pad("U");                                                          // the lobby has the keypad again: Matchmaking -> Refresh
+        var frame = Field<GameObject>(Game_Mgr.Instance.onlineLobbyUI, "Img_ButtonSelect");
+        Assert.True(Vector3.Distance(frame.transform.position, Find("RefreshButton").transform.position) < 20);
         ShotJoin(t => t == "ECHO");
         Assert.True(Until(() => raw.Got("player_joined"), 5));
         Assert.Equal("Ace Kim", (string)raw.Last("player_joined")["player"]["name"]);
@@ -129,6 +132,10 @@ public class OnlineJobTests : IClassFixture<NodeServer>, IDisposable
         Assert.Equal(Loc.Get("lobby.enter_name"), Text("errorText"));
         Assert.Equal(0, sent);
         Assert.Equal(name, Text("playerNameText"));
+        Pad("S");                                                          // closes the error: the keypad is the name dialog's again
+        Pad("R", "S");                                                     // Cancel
+        Assert.False(Shown("nameEditDialog"));
+        Assert.True(Shown("RefreshButton"));
     }
 
     // The host joins the raw client's room, gets ready; the raw client starts; both are ready to play.

@@ -32,11 +32,12 @@ public class ProtocolTests : IDisposable
             Task.Run(Accept);
         }
 
+        // One socket at a time; a socket that breaks ends its own loop, and the next one is taken until the listener stops.
         async Task Accept()
         {
-            try
+            while (listener.IsListening)
             {
-                while (true)
+                try
                 {
                     var ctx = await listener.GetContextAsync();
                     if (!ctx.Request.IsWebSocketRequest) { ctx.Response.StatusCode = 404; ctx.Response.Close(); continue; }
@@ -50,8 +51,8 @@ public class ProtocolTests : IDisposable
                         Received.Add(Encoding.UTF8.GetString(buf, 0, r.Count));
                     }
                 }
+                catch (Exception) { }
             }
-            catch (Exception) { }
         }
 
         public void Send(string m) => ws.SendAsync(Encoding.UTF8.GetBytes(m), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
@@ -65,6 +66,9 @@ public class ProtocolTests : IDisposable
         }
 
         public void Drop() { ws.Abort(); listener.Stop(); }
+
+        /// <summary>Closes the open socket and keeps listening (a new socket gets "0{sid}", and "40" only if the test sends it).</summary>
+        public void Cut() => ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
 
         public void Dispose() { try { listener.Close(); } catch { } }
     }
@@ -124,30 +128,53 @@ public class ProtocolTests : IDisposable
         Assert.Equal("r2", Assert.Single(listed).id);
     }
 
-    [Fact]
-    public void ReconnectAttempts_StopAtTheLimit_ThenReconnectFailedOnce_AndTheDialogShows()
+    // Refused: the server is gone. Namespace timeout: each new socket opens, but "40" never comes (the socket left open
+    // by one attempt is closed by the next, and that late close must not count as a drop of its own).
+    [Theory, InlineData(false), InlineData(true)]
+    public void ReconnectAttempts_StopAtTheLimit_ThenReconnectFailedOnce_AndTheDialogShows(bool namespaceTimeout)
     {
         using var s = new Scripted();
         Start(s.Url, "P-2");
         var io = SocketIOManager.Instance;
         int attempts = 0, failed = 0;
+        float cutAt = 0, failedAt = 0;
         UnityEngine.Debug.Logged += Count;
         try
         {
-            io.OnReconnectFailed += e => failed++;
+            io.OnReconnectFailed += e => { failed++; failedAt = Time.time; };
             OnlineGameManager.Instance.ConnectToServer();
             s.Next(m => m == "40");
             s.Send("40");
             Assert.True(Until(() => io.IsConnected, 5));
-            s.Drop();
+            Frames(10);
+            cutAt = Time.time;
+            if (namespaceTimeout) s.Cut(); else s.Drop();
             Assert.True(Until(() => failed > 0, 30));
             Frames(300);
             Assert.Equal((3, 1), (attempts, failed));
+            Assert.True(!namespaceTimeout || failedAt - cutAt > 3 * 5f);   // each attempt waited out its own 5 s for "40"
             Assert.True(ConnectionErrorDialog.Instance.IsActive);
         }
         finally { UnityEngine.Debug.Logged -= Count; }
 
         void Count(LogType t, string m) { if (m.StartsWith("[SOCKET] Reconnecting... Attempt")) attempts++; }
+    }
+
+    [Fact]
+    public void Websocket_ClosedThenConnectedAgain_TheOldLoopReportsOnlyItsOwnClose()
+    {
+        using var s = new Scripted();
+        Start(s.Url, "P-4");
+        var conn = new WebSocketConnection();
+        string url = s.Url.Replace("http://", "ws://") + "/socket.io/?EIO=3&transport=websocket";
+        int opened = 0, firstClosed = 0, secondClosed = 0;
+        SocketIOManager.Instance.StartCoroutine(conn.Connect(url, () => opened++, null, null, () => firstClosed++));
+        Assert.True(Until(() => opened == 1, 5));
+        conn.Close();
+        SocketIOManager.Instance.StartCoroutine(conn.Connect(url, () => opened++, null, null, () => secondClosed++));
+        Assert.True(Until(() => opened == 2 && firstClosed == 1, 5));
+        Frames(30);
+        Assert.Equal(0, secondClosed);
     }
 
     [Fact]
