@@ -57,7 +57,7 @@ public class Config : SingletonA<Config>
         JsonObject json = SingletonA<MHJsonParser>.Instance.GetJsonObject(m_json, key);
         string strData = SingletonA<MHJsonParser>.Instance.GetArrayValue(json, nIdx);
         if (strData == null) return 0;
-        return System.Convert.ToDouble(strData);
+        return System.Convert.ToDouble(strData, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public string GetValueString(string key)

@@ -84,6 +84,10 @@ namespace CoreTests
                 config = NextStartConfig();
                 Assert.Equal(7, config.GetValueInt("pos", 0));
                 Assert.Equal(2.5, config.GetValueDouble("pos", 1));
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // comma decimals: the file's dot still reads
+                try { Assert.Equal(2.5, config.GetValueDouble("pos", 1)); }
+                finally { CultureInfo.CurrentCulture = culture; }
                 Assert.Equal(0, config.GetValueInt("pos", 5));
                 Assert.Throws<FormatException>(() => config.GetValueInt("pos", 2));
                 Assert.True(config.GetValueBool("on"));
