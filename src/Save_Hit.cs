@@ -34,8 +34,8 @@ public class Save_Hit : Singleton<Save_Hit>
     /// </summary>
     public Vector3[] Get_hitinfo_UP()
     {
-        // Both step methods index the list directly, so they need at least one saved hit; the
-        // cursor is not reset by Clear_info.
+        // Both step methods index the list directly, so they need at least one saved hit;
+        // Clear_info puts the cursor back to the start.
         listNum++;
         if (listNum >= hit_Infos.Count)
         {
@@ -57,5 +57,6 @@ public class Save_Hit : Singleton<Save_Hit>
     public void Clear_info()
     {
         hit_Infos.Clear();
+        listNum = -1;
     }
 }

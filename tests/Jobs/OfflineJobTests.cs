@@ -280,5 +280,9 @@ public class OfflineJobTests : IDisposable
         for (int i = 1; i <= 3; i++) hits.Save(new Vector3(i, 0, 0), Vector3.zero);
         Assert.Equal(new[] { 1f, 2f, 3f, 1f }, Enumerable.Range(0, 4).Select(_ => hits.Get_hitinfo_UP()[1].x));
         Assert.Equal(3f, hits.Get_hitinfo_Down()[1].x);
+
+        hits.Clear_info(); // cursor on the third hit; a shorter new list starts from its own end
+        hits.Save(new Vector3(9, 0, 0), Vector3.zero);
+        Assert.Equal(9f, hits.Get_hitinfo_Down()[1].x);
     }
 }
