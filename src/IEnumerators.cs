@@ -18,7 +18,8 @@ public class IEnumerators : Singleton<IEnumerators>
     {
         //실행하는 Obj = Image(2D)가 있어야함
         //fSeconds == 내가 주고픈 시간
-        float fFade = 1.0f / (255.0f * fSeconds);
+        // Alpha per second, stepped by each frame's time, so the fade takes fSeconds at any frame rate.
+        float fFade = 1.0f / fSeconds;
 
         if (Obj == null)
             yield break;
@@ -30,13 +31,13 @@ public class IEnumerators : Singleton<IEnumerators>
 
         while (true)
         {
-            yield return new WaitForSeconds(fFade);
+            yield return null;
             // The object may be destroyed while the fade runs. The null check ends the coroutine
             // quietly.
             if (Obj == null)
                 yield break;
 
-            color.a += fFade;
+            color.a += fFade * Time.deltaTime;
             Obj.transform.GetComponent<Image>().color = color;
             if (color.a >= 1.0f)
             {
@@ -54,15 +55,15 @@ public class IEnumerators : Singleton<IEnumerators>
     /// </summary>
     public IEnumerator FadeOutCoroutine(GameObject Obj, float fSeconds,bool bDestroy = true)
     {
-        float fFade = 1.0f / (255.0f * fSeconds);
+        float fFade = 1.0f / fSeconds;
         while(true)
         {
-            yield return new WaitForSeconds(fFade);
+            yield return null;
             if(Obj == null)
                 yield break;
 
             Color color = Obj.transform.GetComponent<Image>().color;
-            color.a -= fFade;
+            color.a -= fFade * Time.deltaTime;
             Obj.transform.GetComponent<Image>().color = color;
 
             if (color.a <= 0.0f)
@@ -89,15 +90,15 @@ public class IEnumerators : Singleton<IEnumerators>
     /// </summary>
     public IEnumerator FadeOutChildCoroutine(GameObject Obj, float fSeconds, bool bDestroy = true)
     {
-        float fFade = 1.0f / (255.0f * fSeconds);
+        float fFade = 1.0f / fSeconds;
         while (true)
         {
-            yield return new WaitForSeconds(fFade);
+            yield return null;
             if (Obj == null)
                 yield break;
 
             Color color = Obj.transform.GetChild(0).GetComponent<Image>().color;
-            color.a -= fFade;
+            color.a -= fFade * Time.deltaTime;
             Obj.transform.GetChild(0).GetComponent<Image>().color = color;
 
             if (color.a <= 0.0f)

@@ -273,6 +273,19 @@ public class OfflineJobTests : IDisposable
     }
 
     [Fact]
+    public void Fades_TakeTheTimeAsked()
+    {
+        Start();
+        Shot(150, 1750, 0.7f); // a shot beside the distance menu's buttons: its mark fades in 0.5 s
+        Assert.NotEmpty(Define.BulletList);
+        Assert.All(Define.BulletList, b => Assert.True(b == null));
+        var img = new GameObject("Fade", typeof(RectTransform)).AddComponent<Image>();
+        Game_Mgr.Instance.StartCoroutine(IEnumerators.Instance.FadeINCoroutine(img.gameObject, 1f));
+        Engine.RunFor(1.1f);
+        Assert.Equal(1f, img.color.a);
+    }
+
+    [Fact]
     public void HitReview_StepsUpAndDownThroughSavedHits()
     {
         Start();
