@@ -182,8 +182,8 @@ public class Dialog_Page : MonoBehaviour
 
     /// <summary>
     /// Polls once per frame. Each time bTargetSet is raised, the camera range is applied and the
-    /// flag is consumed. The loop ends once bBtnReadyActive is set, and then the ready buttons are
-    /// shown.
+    /// flag is consumed. The loop ends once bBtnReadyActive is set with no range pending, and then
+    /// the ready buttons are shown.
     /// </summary>
     IEnumerator DelayUIset()
     {
@@ -196,9 +196,9 @@ public class Dialog_Page : MonoBehaviour
             }
 
             yield return null;
-            // The flag is checked after the yield, so a range chosen in the same frame is still
-            // applied before the loop exits.
-            if (Define.bBtnReadyActive)
+            // The flag is checked after the yield, and not while a range is pending, so a range
+            // chosen in the same frame is still applied before the loop exits.
+            if (Define.bBtnReadyActive && !Define.bTargetSet)
                 break;//종료
         }
         Singleton<Score_Move>.Instance.ScoreBoardUP();
@@ -220,7 +220,7 @@ public class Dialog_Page : MonoBehaviour
                 Singleton<Target_Range_set>.Instance.Camera_Range_Set(Define.target0size[Define.selectedRange]);
             }
             yield return null;
-            if (Define.bBtnReadyActive)
+            if (Define.bBtnReadyActive && !Define.bTargetSet)
                 break;//종료
         }
         // Reset here so that a later Ready press, or the next round's wait, does not see a stale

@@ -27,4 +27,21 @@ public class SlowFireFaultTests : IDisposable
         Engine.RunFor(5f);
         Assert.InRange(t - Timer(), 4.5f, 5.5f);
     }
+
+    [Fact]
+    public void ARangeRaisedInTheSameFrameAsTheReadyFlag_IsAppliedByTheReadyAndContinueWaits()
+    {
+        Start();
+        Shot("Btn_10M");
+        Pad("S", "S"); // slow fire, start without a record: the ready wait runs
+        Define.bTargetSet = Define.bBtnReadyActive = true;
+        Engine.RunFor(0.2f);
+        Assert.NotEqual(0f, Field<float>(Target_Range_set.Instance, "distance"));
+        Engine.RunFor(5f);
+        Define.DialogStart(Define.DIALOG_MESSAGE.DIALOG_Continue);
+        Engine.RunFor(0.1f);
+        Define.bTargetSet = Define.bBtnReadyActive = true;
+        Engine.RunFor(0.2f);
+        Assert.False(Define.bTargetSet); // taken and applied before the wait ended
+    }
 }
