@@ -267,14 +267,15 @@ public class Define : MonoBehaviour
         if (Physics.Raycast(ray, out hit))
         {
             Debug.Log("MOUSE CLICK OBJECT NAME : " + hit.collider.gameObject.name);
-            // On an "ignore" collider the first entry of a non-allocating cast is used instead;
-            // the buffer keeps only two hits.
+            // On an "ignore" collider the hit behind it is used instead; the buffer keeps only two
+            // hits, and a non-allocating cast does not sort them, so the one that is not the
+            // ignore collider is taken.
             if (hit.collider.name.Contains("ignore"))
             {
                 RaycastHit[] result = new RaycastHit[2];
 
                 Physics.RaycastNonAlloc(ray, result); // Ray 쏘아서 검색된 모든 좌표 result[]에 담긴다.
-                hit = result[0];
+                hit = result[0].collider == hit.collider ? result[1] : result[0];
             }
         }
 

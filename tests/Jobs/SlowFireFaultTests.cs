@@ -44,4 +44,16 @@ public class SlowFireFaultTests : IDisposable
         Engine.RunFor(0.2f);
         Assert.False(Define.bTargetSet); // taken and applied before the wait ended
     }
+
+    [Fact]
+    public void AShotThroughAnIgnoreCollider_HitsTheColliderBehindIt()
+    {
+        Start();
+        ToRound(0);
+        var catcher = Obj("TarPosCatcher");
+        var behind = catcher.transform.TransformPoint(catcher.GetComponent<BoxCollider>().center);
+        var ignore = new GameObject("ignore").AddComponent<BoxCollider>();
+        ignore.transform.position = Vector3.Lerp(Camera.main.transform.position, behind, 0.5f);
+        Assert.Equal("TarPosCatcher", Define.GetCilckGameObject3D(behind).collider.name);
+    }
 }
