@@ -288,9 +288,8 @@ public class Define : MonoBehaviour
     {
         Img_ButtonSelect.transform.eulerAngles = Btn_Obj.transform.eulerAngles;
         Img_ButtonSelect.transform.position = Btn_Obj.transform.position;
-        // Moves the frame left and up by half fWidth; the vertical shift also uses fWidth, not
-        // fHeight.
-        Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition = new Vector2(Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.x - fWidth / 2, Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.y + fWidth / 2);
+        // Moves the frame left by half fWidth and up by half fHeight.
+        Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition = new Vector2(Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.x - fWidth / 2, Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.y + fHeight / 2);
         Img_ButtonSelect.GetComponent<RectTransform>().transform.localScale = Btn_Obj.GetComponent<RectTransform>().transform.localScale;
         // The frame grows by fWidth and fHeight, so with the defaults it is 12 units larger each
         // way.
