@@ -6,6 +6,8 @@ public class ObjSizePosController : MonoBehaviour {
   GameObject obj;
   public Vector3[] objPos;
   public Vector3[] objSize;
+  // The running move and size change; a new call stops the one before it.
+  Coroutine moving, sizing;
   /// <summary>
   /// Out-of-range indexes and an inactive object are ignored, because coroutines cannot start on
   /// inactive objects.
@@ -19,8 +21,10 @@ public class ObjSizePosController : MonoBehaviour {
 
     var target = objPos [index];
 
+    if (moving != null)
+      StopCoroutine (moving);
     if (!immediate) {
-      StartCoroutine (Move (obj, target));
+      moving = StartCoroutine (Move (obj, target));
 
     } else
       obj.transform.localPosition = target;
@@ -34,8 +38,10 @@ public class ObjSizePosController : MonoBehaviour {
     var tf = obj.GetComponent<RectTransform>();
     var target = objSize [index];
 
+    if (sizing != null)
+      StopCoroutine (sizing);
     if (!immediate) {
-      StartCoroutine (SizeChange (tf, target));
+      sizing = StartCoroutine (SizeChange (tf, target));
 
     } else
       tf.sizeDelta = target;
@@ -56,8 +62,7 @@ public class ObjSizePosController : MonoBehaviour {
     }
   }
   /// <summary>
-  /// Animates sizeDelta at the same speed as Move; calls that overlap run in parallel and can fight
-  /// each other.
+  /// Animates sizeDelta at the same speed as Move.
   /// </summary>
   IEnumerator SizeChange (RectTransform obj, Vector3 size) {
     while (true) {

@@ -56,4 +56,22 @@ public class SlowFireFaultTests : IDisposable
         ignore.transform.position = Vector3.Lerp(Camera.main.transform.position, behind, 0.5f);
         Assert.Equal("TarPosCatcher", Define.GetCilckGameObject3D(behind).collider.name);
     }
+
+    [Fact]
+    public void ASecondMoveBeforeTheFirstEnds_ReachesItsOwnPlace()
+    {
+        Engine.Reset();
+        var c = new GameObject("Mask", typeof(RectTransform)).AddComponent<ObjSizePosController>();
+        typeof(ObjSizePosController).GetField("obj", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(c, c.gameObject);
+        c.objPos = new[] { Vector3.zero, new Vector3(880, 0, 0) };
+        c.objSize = new[] { new Vector3(100, 100, 0), new Vector3(500, 500, 0) };
+        c.SetPos(1);
+        c.SetSize(1);
+        Engine.RunFor(0.3f);
+        c.SetPos(0);
+        c.SetSize(0);
+        Engine.RunFor(1f);
+        Assert.Equal(Vector3.zero, c.transform.localPosition);
+        Assert.Equal(new Vector2(100, 100), c.GetComponent<RectTransform>().sizeDelta);
+    }
 }
