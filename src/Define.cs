@@ -267,14 +267,15 @@ public class Define : MonoBehaviour
         if (Physics.Raycast(ray, out hit))
         {
             Debug.Log("MOUSE CLICK OBJECT NAME : " + hit.collider.gameObject.name);
-            // On an "ignore" collider the first entry of a non-allocating cast is used instead;
-            // the buffer keeps only two hits.
+            // On an "ignore" collider the hit behind it is used instead; the buffer keeps only two
+            // hits, and a non-allocating cast does not sort them, so the one that is not the
+            // ignore collider is taken.
             if (hit.collider.name.Contains("ignore"))
             {
                 RaycastHit[] result = new RaycastHit[2];
 
                 Physics.RaycastNonAlloc(ray, result); // Ray 쏘아서 검색된 모든 좌표 result[]에 담긴다.
-                hit = result[0];
+                hit = result[0].collider == hit.collider ? result[1] : result[0];
             }
         }
 
@@ -287,9 +288,8 @@ public class Define : MonoBehaviour
     {
         Img_ButtonSelect.transform.eulerAngles = Btn_Obj.transform.eulerAngles;
         Img_ButtonSelect.transform.position = Btn_Obj.transform.position;
-        // Moves the frame left and up by half fWidth; the vertical shift also uses fWidth, not
-        // fHeight.
-        Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition = new Vector2(Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.x - fWidth / 2, Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.y + fWidth / 2);
+        // Moves the frame left by half fWidth and up by half fHeight.
+        Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition = new Vector2(Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.x - fWidth / 2, Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.y + fHeight / 2);
         Img_ButtonSelect.GetComponent<RectTransform>().transform.localScale = Btn_Obj.GetComponent<RectTransform>().transform.localScale;
         // The frame grows by fWidth and fHeight, so with the defaults it is 12 units larger each
         // way.

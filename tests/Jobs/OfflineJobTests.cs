@@ -273,6 +273,19 @@ public class OfflineJobTests : IDisposable
     }
 
     [Fact]
+    public void Fades_TakeTheTimeAsked()
+    {
+        Start();
+        Shot(150, 1750, 0.7f); // a shot beside the distance menu's buttons: its mark fades in 0.5 s
+        Assert.NotEmpty(Define.BulletList);
+        Assert.All(Define.BulletList, b => Assert.True(b == null));
+        var img = new GameObject("Fade", typeof(RectTransform)).AddComponent<Image>();
+        Game_Mgr.Instance.StartCoroutine(IEnumerators.Instance.FadeINCoroutine(img.gameObject, 1f));
+        Engine.RunFor(1.1f);
+        Assert.Equal(1f, img.color.a);
+    }
+
+    [Fact]
     public void HitReview_StepsUpAndDownThroughSavedHits()
     {
         Start();
@@ -280,5 +293,9 @@ public class OfflineJobTests : IDisposable
         for (int i = 1; i <= 3; i++) hits.Save(new Vector3(i, 0, 0), Vector3.zero);
         Assert.Equal(new[] { 1f, 2f, 3f, 1f }, Enumerable.Range(0, 4).Select(_ => hits.Get_hitinfo_UP()[1].x));
         Assert.Equal(3f, hits.Get_hitinfo_Down()[1].x);
+
+        hits.Clear_info(); // cursor on the third hit; a shorter new list starts from its own end
+        hits.Save(new Vector3(9, 0, 0), Vector3.zero);
+        Assert.Equal(9f, hits.Get_hitinfo_Down()[1].x);
     }
 }
