@@ -28,7 +28,7 @@ public class OnlineFaultTests : IClassFixture<NodeServer>, IDisposable
         var room = raw.Emit("get_room_list")["rooms"].First(r => (string)r["name"] == "TIE");
         Assert.True((bool)raw.Emit("join_room", new { roomId = (string)room["id"] })["success"]);
         raw.Emit("set_ready", new { isReady = true });
-        Assert.True(Until(() => OnlineGameManager.Instance.AreAllPlayersReady(), 5));
+        Assert.True(Until(() => OnlineGameManager.Instance.CurrentRoom.playerCount == 2 && OnlineGameManager.Instance.AreAllPlayersReady(), 5));
         Shot("StartButton");
         Assert.True(Until(() => State == Define.GAMESTATE.GAMESTATE_PAGE3_ONLINE, 5));
         raw.Emit("client_ready_to_play");
