@@ -224,7 +224,7 @@ public static class Online
 
     public static void End()
     {
-        // The closed sockets' loops still hand their close to the dispatcher (which makes itself a new object):
+        // The closed sockets' loops may still hand their close to the dispatcher's queue:
         // let them, then clear that too, so nothing of this scene reaches the next test.
         Engine.Reset();
         Thread.Sleep(200);
