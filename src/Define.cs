@@ -205,7 +205,7 @@ public class Define : MonoBehaviour
     /// <summary>
     /// holdover is not used.
     /// </summary>
-    public static GameObject GetCilckGameObject2D(Vector3 vInputVector, Vector2 holdover)
+    public static GameObject GetClickGameObject2D(Vector3 vInputVector, Vector2 holdover)
     {
         PointerEventData ped = new PointerEventData(null);
 
@@ -251,7 +251,7 @@ public class Define : MonoBehaviour
     /// <summary>
     /// When nothing is hit, the default RaycastHit comes back with a null collider.
     /// </summary>
-    public static RaycastHit GetCilckGameObject3D(Vector3 vInputVector)
+    public static RaycastHit GetClickGameObject3D(Vector3 vInputVector)
     {
         PointerEventData ped = new PointerEventData(null);
 

@@ -247,11 +247,11 @@ public class Page3 : MonoBehaviour
 
 
 		GameObject obj = null;
-		obj = Define.GetCilckGameObject2D(worldpos, bias);
+		obj = Define.GetClickGameObject2D(worldpos, bias);
 
 		// Falls back to a 3D raycast when the 2D pick finds nothing. A raycast with no hit has a
 		// null collider, and the catch turns that into a miss.
-		RaycastHit obj2 = Define.GetCilckGameObject3D(worldpos);
+		RaycastHit obj2 = Define.GetClickGameObject3D(worldpos);
 		if (obj == null)
 		{
 			try

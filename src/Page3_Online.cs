@@ -1228,8 +1228,8 @@ public class Page3_Online : MonoBehaviour
         shotcount += 1;
         _score = 0;
 
-        GameObject bullet = Define.GetCilckGameObject2D(worldpos, missover);
-        RaycastHit hit = Define.GetCilckGameObject3D(worldpos);
+        GameObject bullet = Define.GetClickGameObject2D(worldpos, missover);
+        RaycastHit hit = Define.GetClickGameObject3D(worldpos);
         if (bullet == null)
         {
             try

@@ -54,7 +54,7 @@ public class SlowFireFaultTests : IDisposable
         var behind = catcher.transform.TransformPoint(catcher.GetComponent<BoxCollider>().center);
         var ignore = new GameObject("ignore").AddComponent<BoxCollider>();
         ignore.transform.position = Vector3.Lerp(Camera.main.transform.position, behind, 0.5f);
-        Assert.Equal("TarPosCatcher", Define.GetCilckGameObject3D(behind).collider.name);
+        Assert.Equal("TarPosCatcher", Define.GetClickGameObject3D(behind).collider.name);
     }
 
     [Fact]
