@@ -228,17 +228,17 @@ public class Define : MonoBehaviour
                 GameObject gameobj = null;
 
                 // The 2D ray uses the hit point as both origin and direction, with length 1.
-                RaycastHit2D hittttt = Physics2D.Raycast((Vector2)hit.point, (Vector2)hit.point, 1);
+                RaycastHit2D hit2D = Physics2D.Raycast((Vector2)hit.point, (Vector2)hit.point, 1);
 
-                if (!hittttt)
+                if (!hit2D)
                 {
                     return null;
                 }
 
-                if (hittttt.collider != null)
+                if (hit2D.collider != null)
                 {
-                    Debug.Log("MOUSE CLICK OBJECT NAME : " + hittttt.collider.gameObject.name);
-                    gameobj = hittttt.collider.gameObject;
+                    Debug.Log("MOUSE CLICK OBJECT NAME : " + hit2D.collider.gameObject.name);
+                    gameobj = hit2D.collider.gameObject;
                 }
 
                 return gameobj;
