@@ -64,7 +64,7 @@ public class Define : MonoBehaviour
     public static GAMESTATE eNewGameState;
     public static GAMESTATE eSaveGameState;
 
-    public static float eSmt_Inch;
+    public static float fSmt_Inch;
 
     public static bool isMatchmaking = false;
     public static bool bUISound = false;

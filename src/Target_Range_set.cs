@@ -71,15 +71,15 @@ public class Target_Range_set : Singleton<Target_Range_set>
     {
         //----------------------------------------------------
         // 경기방식 미정시 기본값
-        if (Define.eSmt_Inch == 49.0f)
+        if (Define.fSmt_Inch == 49.0f)
         {
             // When the value is 49 it is replaced by 50.
-            Define.eSmt_Inch = 50.0f;
+            Define.fSmt_Inch = 50.0f;
         }
 
         //----------------------------------------------------
         // 카메라 거리 계산식(-3 ~ 49 인치)
-        float maxZ = Define.eSmt_Inch;
+        float maxZ = Define.fSmt_Inch;
 
         // 회귀 분석 계수
         float a = -0.00042735043f;
@@ -93,7 +93,7 @@ public class Target_Range_set : Singleton<Target_Range_set>
         //----------------------------------------------------
         // 카메라 거리 계산식
 
-        distance = target.transform.GetChild(0).transform.position.z + 84.3379f - (targetsize * (Define.eSmt_Inch / 24.0f) + cameraz);
+        distance = target.transform.GetChild(0).transform.position.z + 84.3379f - (targetsize * (Define.fSmt_Inch / 24.0f) + cameraz);
         Debug.Log(distance);
         StartCoroutine(Movecam());
     }
