@@ -89,7 +89,7 @@ public class Game_Mgr : MonoBehaviour
             loadingPageController = Page_Load.AddComponent<LoadingPageController>();
         }
 
-        // The loading page stays visible until SeriaPortCheking sees the serial port; while it is
+        // The loading page stays visible until SerialPortChecking sees the serial port; while it is
         // active, every touch and key is ignored.
         Page_Load.SetActive(true);
 
@@ -114,7 +114,7 @@ public class Game_Mgr : MonoBehaviour
         Cursor.visible = false;
 
         UserID_Checking();
-        StartCoroutine(SeriaPortCheking());
+        StartCoroutine(SerialPortChecking());
         StartCoroutine(FullScreenCheck());
 
         LoadAllPlayData();
@@ -550,7 +550,7 @@ public class Game_Mgr : MonoBehaviour
     /// Polls once per frame until the serial port is up while the loading page is showing, then
     /// leaves the loop; it never runs a second time.
     /// </summary>
-    private IEnumerator SeriaPortCheking()
+    private IEnumerator SerialPortChecking()
     {
         while(true)
         {
