@@ -632,7 +632,7 @@ public class Game_Mgr : MonoBehaviour
     public void TargetHeightRandomChange()
     {
         // Only y changes; x and z of the current local position are kept.
-        Vector3 TargetLocalScale = target.transform.localPosition;
+        Vector3 targetLocalPos = target.transform.localPosition;
         // The range is 0 to 2 because the int overload of Random.Range excludes the maximum, so
         // each of the three heights is equally likely.
         int RandomNumber = Random.Range(0, 3);
@@ -640,24 +640,24 @@ public class Game_Mgr : MonoBehaviour
         switch(RandomNumber)
         {
             case 0: //down
-                TargetLocalScale.y = 1193;
+                targetLocalPos.y = 1193;
                 break;
             case 1: //center
-                TargetLocalScale.y = 1100;
+                targetLocalPos.y = 1100;
                 break;
             case 2: //up
-                TargetLocalScale.y = 1018;
+                targetLocalPos.y = 1018;
                 break;
         }
 
-        target.transform.localPosition = TargetLocalScale;
+        target.transform.localPosition = targetLocalPos;
     }
 
     public void TargetHeightToCenter()
     {
-        Vector3 TargetLocalScale = target.transform.localPosition;
-        TargetLocalScale.y = 1100;
-        target.transform.localPosition = TargetLocalScale;
+        Vector3 targetLocalPos = target.transform.localPosition;
+        targetLocalPos.y = 1100;
+        target.transform.localPosition = targetLocalPos;
     }
 
     /// <summary>
