@@ -104,7 +104,7 @@ public class Game_Mgr : MonoBehaviour
         // The config value is a 0–100 percentage; for example, 75 gives a listener volume of 0.75.
         AudioListener.volume = SingletonA<Config>.Instance.GetValueInt("effectvolume") * 0.01f;
 
-        Singleton<IEnumerators>.Instance.Initailze();
+        Singleton<IEnumerators>.Instance.Initialize();
 
         // Both states start equal as GAMESTATE_NONE, so StagePlay does nothing, and input is
         // dropped until something sets eNewGameState.

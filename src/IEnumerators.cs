@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class IEnumerators : Singleton<IEnumerators>
 {
 
-    public void Initailze()
+    public void Initialize()
     {
 
     }
