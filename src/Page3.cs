@@ -251,12 +251,12 @@ public class Page3 : MonoBehaviour
 
 		// Falls back to a 3D raycast when the 2D pick finds nothing. A raycast with no hit has a
 		// null collider, and the catch turns that into a miss.
-		RaycastHit obj2 = Define.GetClickGameObject3D(worldpos);
+		RaycastHit hit3D = Define.GetClickGameObject3D(worldpos);
 		if (obj == null)
 		{
 			try
 			{
-				obj = obj2.collider.gameObject;
+				obj = hit3D.collider.gameObject;
 			}
 			catch 
 			{
