@@ -308,12 +308,12 @@ public class Page3 : MonoBehaviour
 						// Centre-ring hits (ring value 11 or more) are rescored by distance from
 						// (0, 92.5) in the bullet's local space, instead of using the ring value.
 						float dis = Vector2.Distance(nBullet.transform.localPosition, new Vector2(0, 92.5f));
-						float score5 = centerScoreCal(dis);
-						totalscore += score5;
-						_score = score5;
+						float centerScore = centerScoreCal(dis);
+						totalscore += centerScore;
+						_score = centerScore;
 						// Indexed by shot number, so shots beyond the length of txt0_score would
 						// overflow the array. CheckClear ends the round at 10 shots.
-						txt0_score[shotcount - 1].text = score5.ToString("n1");
+						txt0_score[shotcount - 1].text = centerScore.ToString("n1");
 					}
 					else
 					{
@@ -331,9 +331,9 @@ public class Page3 : MonoBehaviour
 					if (score >= 11)
 					{
 						float dis = Vector2.Distance(nBullet.transform.localPosition, new Vector2(0, 92.5f));
-						float score5 = centerScoreCal(dis);
-						totalscore += score5;
-						_score = score5;
+						float centerScore = centerScoreCal(dis);
+						totalscore += centerScore;
+						_score = centerScore;
 						// Outside target 0 only one slot is used, and each shot overwrites it.
 						txt0_score[0].text = _score.ToString("n1");
 					}
