@@ -494,7 +494,7 @@ public class Page4_record : MonoBehaviour
         // A total of zero or less shows the placeholder, which also covers an empty result where
         // c_play is 0 and division would otherwise yield NaN.
         if (c_score > 0)
-            text_avg.text = ((float)(c_score / float.Parse(c_play.ToString()))).ToString("n1");
+            text_avg.text = (c_score / float.Parse(c_play.ToString())).ToString("n1");
         else
             text_avg.text = "00.00";
         text_playcount.text = c_play.ToString();
