@@ -433,8 +433,8 @@ public class Page4_record : MonoBehaviour
                     MoveButtonSelect((int)SELECTTAB.SELECTTAB_Btn_Left);
             }
 
-            int score = 0;
-            float avg_score = 0.0f;
+            int playCount = 0;
+            float scoreSum = 0.0f;
             for (int iDisplayCount = 0; iDisplayCount < ShooterLists.Count; ++iDisplayCount)
             {
                 if (ListCount == iDisplayCount) // 최대 출력 수에 도달하면은 break
@@ -463,11 +463,11 @@ public class Page4_record : MonoBehaviour
             // 평균, 플레이 팀 수 쌓기
             for (int shooter = 0; shooter < shooterDatas.Count; shooter++)
             {
-                avg_score += ShooterLists[shooter].Score;
-                score = score + 1;
+                scoreSum += ShooterLists[shooter].Score;
+                playCount = playCount + 1;
             }
 
-            ShowAVG_PLAY(score, avg_score);
+            ShowAVG_PLAY(playCount, scoreSum);
         }
         else // 결과 값이 없다
         {
