@@ -232,8 +232,8 @@ public class Page5_Regist : MonoBehaviour
                         // Names such as "Class_3" choose class 3. The list header, which has no
                         // underscore, opens the dropdown instead. A missing or non-numeric suffix
                         // is caught and logged.
-                        var count = target.name.Split('_');
-                        selectClass.ChooseClass(int.Parse(count[1]));
+                        var nameParts = target.name.Split('_');
+                        selectClass.ChooseClass(int.Parse(nameParts[1]));
                         MoveButtonSelect((int)SELECTTAB.SELECTTAB_Btn_Class);
                     }
                     catch
@@ -283,8 +283,8 @@ public class Page5_Regist : MonoBehaviour
                 {
                     // Names such as "PlayerData_2" press row button 2. The suffix must be an
                     // integer within the row array.
-                    var count = target.name.Split('_');
-                    StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_RecordSelect_Text[int.Parse(count[1])]));
+                    var nameParts = target.name.Split('_');
+                    StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_RecordSelect_Text[int.Parse(nameParts[1])]));
                 }
                 return;
             }
