@@ -882,7 +882,7 @@ public class Page5_Regist : MonoBehaviour
 
             // Highlights row 0, the confirm entry, even when no name was typed and the row is
             // hidden.
-            MoveButtonSelect(0);
+            MoveButtonSelect((int)SELECTTAB.SELECTTAB_Btn_RecordList_0);
 
         }
     }
