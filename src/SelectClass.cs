@@ -52,10 +52,10 @@ public class SelectClass : MonoBehaviour
             switch (Define.eNowGameState)
             {
                 case Define.GAMESTATE.GAMESTATE_PAGE4_RECORD:
-                    Game_Mgr.Instance.page4.MoveButtonSelect(10);
+                    Game_Mgr.Instance.page4.MoveButtonSelect((int)Page4_record.SELECTTAB.SELECTTAB_Btn_Class);
                     break;
                 case Define.GAMESTATE.GAMESTATE_PAGE5_REGIST:
-                    Game_Mgr.Instance.page5.MoveButtonSelect(8);
+                    Game_Mgr.Instance.page5.MoveButtonSelect((int)Page5_Regist.SELECTTAB.SELECTTAB_Btn_Class);
                     break;
             }
         }
