@@ -37,14 +37,14 @@ public class PlayerInfo : MonoBehaviour
         Rank.text = Define.PoliceClassSetting(shooterData.Class);
         Name.text = shooterData.Name;
 
-        var test = new List<Define.ShooterData>();
+        var myRecords = new List<Define.ShooterData>();
         // Records count as this shooter's only when both name and class match; the same name under
         // another rank is treated as a different shooter.
-        test = shooterDatas.Where(s => s.Name == Name.text && s.Class == shooterData.Class).ToList();
+        myRecords = shooterDatas.Where(s => s.Name == Name.text && s.Class == shooterData.Class).ToList();
 
         // With no matching records the personal bars drop to a stub height of 3, and the overall
         // average is shown only if shooterDatas is not empty.
-        if (test.Count() <= 0)
+        if (myRecords.Count() <= 0)
         {
             for (int i = 0; i < graphs.Length; i++)
             {
@@ -58,7 +58,7 @@ public class PlayerInfo : MonoBehaviour
         {
             // Index 0 is the average, 1 the top and 2 the lowest score; bars are matched to these
             // by the substring in their object name.
-            float[] scoreInfos = GetScoreInfos(test);
+            float[] scoreInfos = GetScoreInfos(myRecords);
             float[] averageScoreInfos = GetScoreInfos(shooterDatas);
             for (int i = 0; i < graphs.Length; i++)
             {
