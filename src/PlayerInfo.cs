@@ -163,9 +163,9 @@ public class PlayerInfo : MonoBehaviour
         // 0, so only scores above 0 can raise it.
         scores[2] = Mathf.Infinity;
         float tempScore = 0;
-        foreach (var tts in datas)
+        foreach (var data in datas)
         {
-            tempScore = tts.Score;
+            tempScore = data.Score;
             scores[2] = scores[2] > tempScore ? tempScore : scores[2];
             scores[1] = scores[1] < tempScore ? tempScore : scores[1];
             scores[0] += tempScore;
