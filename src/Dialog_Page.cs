@@ -274,42 +274,42 @@ public class Dialog_Page : MonoBehaviour
     /// </summary>
     public void OnClickEvent(Vector3 worldpos)
     {
-        GameObject btnTest = Define.GetUIObj(worldpos);
+        GameObject clickedUI = Define.GetUIObj(worldpos);
 
         GameObject Dynamite_explosion = Define.CreateBullet(this.gameObject.transform, worldpos);
         StartCoroutine(Singleton<IEnumerators>.Instance.FadeOutChildCoroutine(Dynamite_explosion, 0.5f, true));
 
-        if (null != btnTest)
+        if (null != clickedUI)
         {
             // Names are matched with Contains, so the more specific "Btn_NotReady" has to be
             // checked before any name it could be mistaken for. Target_Check matches by substring
             // only.
-            if (btnTest.name.Contains("Btn_Ready"))
+            if (clickedUI.name.Contains("Btn_Ready"))
             {
                 MoveButtonSelect((int)SELECTTAB.SELECTTAB_Ready);
                 StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_Ready));
                 return;
             }
-            else if(btnTest.name.Contains("Btn_NotReady"))
+            else if(clickedUI.name.Contains("Btn_NotReady"))
             {
                 MoveButtonSelect((int)SELECTTAB.SELECTTAB_NotReady);
                 // NotReady clicks Btn_Home here and not Btn_NotReady.
                 StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_Home)); //커질 버튼이므로 홈 버튼 선택됨
                 return;
             }
-            else if (btnTest.name.Contains("Target_Check"))
+            else if (clickedUI.name.Contains("Target_Check"))
             {
                 MoveButtonSelect((int)SELECTTAB.SELECTTAB_Target_Check);
                 StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_TargetCheck));
                 return;
             }
-            else if (btnTest.name.Contains("Btn_Home"))
+            else if (clickedUI.name.Contains("Btn_Home"))
             {
                 MoveButtonSelect((int)SELECTTAB.SELECTTAB_Home);
                 StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_Home));
                 return;
             }
-            else if (btnTest.name.Contains("Btn_Retry"))
+            else if (clickedUI.name.Contains("Btn_Retry"))
             {
                 MoveButtonSelect((int)SELECTTAB.SELECTTAB_Retry);
                 StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_Retry));
