@@ -349,7 +349,7 @@ public class Page5_Regist : MonoBehaviour
                 case SELECTTAB.SELECTTAB_Back:
                 case SELECTTAB.SELECTTAB_Btn_Start_noRecord:
 
-                    bool getEnd = true;
+                    bool noRowShown = true;
                     // Up from the bottom buttons lands on the last visible row. If no row is
                     // active, it lands on the add-profile button.
                     for (int i = Btn_RecordSelect_Text.Count() - 1; i >= 0; i--)
@@ -357,12 +357,12 @@ public class Page5_Regist : MonoBehaviour
                         if (Btn_RecordSelect_Text[i].activeInHierarchy)
                         {
                             eSelect = (SELECTTAB)i;
-                            getEnd = false;
+                            noRowShown = false;
                             break;
                         }
                     }
 
-                    if (getEnd)
+                    if (noRowShown)
                     {
                         eSelect = SELECTTAB.SELECTTAB_Btn_AddProfile;
                     }
@@ -796,9 +796,9 @@ public class Page5_Regist : MonoBehaviour
     /// </summary>
     void ListSetting(List<Define.ShooterData> shooterDatas)
     {
-        foreach (var listS in Btn_RecordSelect_Text)
+        foreach (var row in Btn_RecordSelect_Text)
         {
-            listS.SetActive(false);
+            row.SetActive(false);
         }
 
         // Keeps only the best-scoring entry for each Name and Class pair, then sorts those by
