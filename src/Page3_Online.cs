@@ -637,14 +637,14 @@ public class Page3_Online : MonoBehaviour
         Define.bTargetSet = false;
         Define.bBtnReadyActive = false;
         
-        // Step 1: Execute Target_Range_Set (target movement)
+        // Execute Target_Range_Set (target movement)
         if (Singleton<Target_Range_set>.Instance != null && Target0 != null)
         {
             Debug.Log("[PAGE3_ONLINE] Starting target movement...");
             Singleton<Target_Range_set>.Instance.Target_Range_Set(Target0, 0, Define.selectedRange);
         }
 
-        // Step 2: Wait for target setup completion
+        // Wait for target setup completion
         float waitTime = 0f;
         while (!Define.bTargetSet && waitTime < 10f)
         {
@@ -658,7 +658,7 @@ public class Page3_Online : MonoBehaviour
 
         Debug.Log($"[PAGE3_ONLINE] Target setup complete. bTargetSet: {Define.bTargetSet}");
 
-        // Step 3: Execute Camera_Range_Set (camera distance)
+        // Execute Camera_Range_Set (camera distance)
         if (Define.bTargetSet)
         {
             Define.bTargetSet = false;  // Reset flag (for next round)
@@ -678,7 +678,7 @@ public class Page3_Online : MonoBehaviour
             }
         }
 
-        // Step 4: Wait for camera setup completion
+        // Wait for camera setup completion
         waitTime = 0f;
         while (!Define.bBtnReadyActive && waitTime < 5f)
         {
@@ -692,7 +692,7 @@ public class Page3_Online : MonoBehaviour
 
         yield return new WaitForSeconds(0.5f);  // Wait for camera setup to stabilize shortly
 
-        // Step 5: Restore status indicator
+        // Restore status indicator
         if (txt_statusIndicator != null)
         {
             txt_statusIndicator.text = Loc.Get("game.prepare");
@@ -704,7 +704,7 @@ public class Page3_Online : MonoBehaviour
         SoundMgr.Instance.Play_Eftsound(SoundMgr.eEFT_SOUND.eEFT_SOUND_STANDBY);
         yield return new WaitForSecondsRealtime(2.3f);  // Standby display time
 
-        // Step 6: Send ready_to_play to server
+        // Send ready_to_play to server
         Debug.Log("[PAGE3_ONLINE] Sending ready_to_play to server...");
         
         if (txt_statusIndicator != null)
