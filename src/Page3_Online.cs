@@ -986,16 +986,16 @@ public class Page3_Online : MonoBehaviour
         if (Text_Timer == null || Text_Timer.Length < 5)
             return;
 
-        int _m = Mathf.CeilToInt(seconds);
-        int minutes = _m / 60;
-        int _seconds = _m % 60;
-        int m_fMilliseconds = (int)((seconds % 1) * 100);
+        int totalSeconds = Mathf.CeilToInt(seconds);
+        int minutes = totalSeconds / 60;
+        int secondsOfMinute = totalSeconds % 60;
+        int hundredths = (int)((seconds % 1) * 100);
 
         Text_Timer[0].text = (minutes / 10).ToString();
         Text_Timer[1].text = (minutes % 10).ToString();
-        Text_Timer[2].text = (_seconds / 10).ToString();
-        Text_Timer[3].text = (_seconds % 10).ToString();
-        Text_Timer[4].text = (m_fMilliseconds / 10).ToString();
+        Text_Timer[2].text = (secondsOfMinute / 10).ToString();
+        Text_Timer[3].text = (secondsOfMinute % 10).ToString();
+        Text_Timer[4].text = (hundredths / 10).ToString();
     }
     #endregion
     #region Player Scoreboard
