@@ -1228,65 +1228,65 @@ public class Page3_Online : MonoBehaviour
         shotcount += 1;
         _score = 0;
 
-        GameObject bullet = Define.GetCilckGameObject2D(worldpos, missover);
+        GameObject hitObject = Define.GetCilckGameObject2D(worldpos, missover);
         RaycastHit hit = Define.GetCilckGameObject3D(worldpos);
-        if (bullet == null)
+        if (hitObject == null)
         {
             try
             {
-                bullet = hit.collider.gameObject;
+                hitObject = hit.collider.gameObject;
             }
             catch
             {
-                bullet = null;
+                hitObject = null;
             }
         }
-        Debug.Log($"[ONLINE] Click at {worldpos}, target: {(bullet != null ? bullet.name : "null")}");
+        Debug.Log($"[ONLINE] Click at {worldpos}, target: {(hitObject != null ? hitObject.name : "null")}");
 
-        if (bullet == null)
+        if (hitObject == null)
         {
             SoundMgr.Instance.Play_Eftsound(SoundMgr.eEFT_SOUND.eEFT_SOUND_MissA1);
             om.FireShotWithScore(0, 0, 0);
             return;
         }
 
-        if (bullet.name.Contains("Target"))
+        if (hitObject.name.Contains("Target"))
         {
             if (b_firstHit)
             {
                 b_firstHit = false;
             }
 
-            GameObject bulletcreat = Define.NewCreateBullet(bullet.gameObject.transform, worldpos, missover);
-            bulletcreat.transform.Find("BulletEffect2").transform.Find("Mark").gameObject.SetActive(true);
-            bulletcreat.transform.localScale = new Vector3(0.57f, 0.57f, 0.5f);
-            bulletcreat.transform.localPosition = bulletcreat.transform.localPosition + new Vector3(0, 0, -15f);
+            GameObject newBullet = Define.NewCreateBullet(hitObject.gameObject.transform, worldpos, missover);
+            newBullet.transform.Find("BulletEffect2").transform.Find("Mark").gameObject.SetActive(true);
+            newBullet.transform.localScale = new Vector3(0.57f, 0.57f, 0.5f);
+            newBullet.transform.localPosition = newBullet.transform.localPosition + new Vector3(0, 0, -15f);
 
             int playerIndex = GetPlayerIndex(om.MyPlayerId);
-            ApplyBulletColor(bulletcreat, playerIndex);
+            ApplyBulletColor(newBullet, playerIndex);
 
-            Define.BulletChange(bulletcreat, "BulletEffect2");
+            Define.BulletChange(newBullet, "BulletEffect2");
 
             if (!playerBullets.ContainsKey(om.MyPlayerId))
             {
                 playerBullets[om.MyPlayerId] = new List<GameObject>();
             }
-            playerBullets[om.MyPlayerId].Add(bulletcreat);
+            playerBullets[om.MyPlayerId].Add(newBullet);
 
             // CloseupTarget bullet data addition
             int currentRound = om.CurrentRound;
             int shotIndex = om.MyShotCount + 1;  // Next shot	
             
             // Add my bullet to CloseupTarget
-            AddCloseupBulletData(om.MyPlayerId, bulletcreat.transform.localPosition, currentRound, shotIndex);
+            AddCloseupBulletData(om.MyPlayerId, newBullet.transform.localPosition, currentRound, shotIndex);
             UpdateCloseupTargetForPlayer(om.MyPlayerId);
-            int index = int.Parse(bullet.transform.name.Split('_')[1]);
+            int index = int.Parse(hitObject.transform.name.Split('_')[1]);
 
             if (index != 0)
             {
                 if (index >= 11)
                 {
-                    float _distance = Vector2.Distance(bulletcreat.transform.localPosition, new Vector2(0f, 92.5f));
+                    float _distance = Vector2.Distance(newBullet.transform.localPosition, new Vector2(0f, 92.5f));
                     float sc = CenterScoreCal(_distance);
                     totalscore += sc;
                     _score = sc;
@@ -1307,11 +1307,11 @@ public class Page3_Online : MonoBehaviour
 
             if (Game_Mgr.Instance?.shotGrid != null && centerObj != null)
             {
-                Quaternion _direction = GetBulletDirection(bulletcreat.transform.position, centerObj.transform.position);
+                Quaternion _direction = GetBulletDirection(newBullet.transform.position, centerObj.transform.position);
                 Game_Mgr.Instance.shotGrid.shotInfoAdd(shotcount, _score, _direction);
             }
 
-            Vector3 bulletLocalPos = bulletcreat.transform.localPosition;
+            Vector3 bulletLocalPos = newBullet.transform.localPosition;
             
             SoundMgr.Instance.Play_Eftsound(SoundMgr.eEFT_SOUND.eEFT_SOUND_Hit_A_2);
             UpdateLocalScoreDisplay();
