@@ -589,9 +589,9 @@ public class Page3_Online : MonoBehaviour
                 // Opponent identification name display
                 opponentTargets[opponentIndex].OnlineProfileActive(player.name);
                 
-                Color p = playerBulletColors[scoreboardItemsCache[player.id].playerIndex];
-                p.a = 1.0f;
-                opponentTargets[opponentIndex].SetBgColor(p);
+                Color bgColor = playerBulletColors[scoreboardItemsCache[player.id].playerIndex];
+                bgColor.a = 1.0f;
+                opponentTargets[opponentIndex].SetBgColor(bgColor);
 
                 // Show CloseupTarget
                 opponentTargets[opponentIndex].gameObject.SetActive(true);
@@ -1467,11 +1467,11 @@ public class Page3_Online : MonoBehaviour
         // Hide existing marks for this player
         if (playerBullets.ContainsKey(shot.playerId))
         {
-            foreach (var Ibullet in playerBullets[shot.playerId])
+            foreach (var oldBullet in playerBullets[shot.playerId])
             {
-                if (Ibullet != null)
+                if (oldBullet != null)
                 {
-                    Transform effect = Ibullet.transform.Find("BulletEffect2");
+                    Transform effect = oldBullet.transform.Find("BulletEffect2");
                     if (effect != null)
                     {
                         Transform mark = effect.Find("Mark");
@@ -2042,11 +2042,11 @@ public class Page3_Online : MonoBehaviour
             {
                 // Check if there are SubRoundText objects in ScorePanel
                 Text[] subRoundTexts = new Text[scorePanel.childCount];
-                for (int i1 = 0; i1 < scorePanel.childCount; i1++)
+                for (int c = 0; c < scorePanel.childCount; c++)
                 {
                     try
                     {
-                        subRoundTexts[i1] = scorePanel.GetChild(i1).transform.GetComponent<Text>();
+                        subRoundTexts[c] = scorePanel.GetChild(c).transform.GetComponent<Text>();
                     }
                     catch
                     {
