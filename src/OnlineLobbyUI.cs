@@ -2406,8 +2406,8 @@ public class OnlineLobbyUI : MonoBehaviour
                 targetField = chatInputField?.customInputField;
                 // keyboard move to top
                 chatInputField.transform.position = chatInputFieldPos2.position;
-                logChat.TryGetComponent<RectTransform>(out RectTransform re);
-                re.sizeDelta = logChatSize[1];
+                logChat.TryGetComponent<RectTransform>(out RectTransform logRect);
+                logRect.sizeDelta = logChatSize[1];
                 break;
         }
         // Without a target field the keyboard is not shown and the previous target stays assigned.
@@ -2494,8 +2494,8 @@ public class OnlineLobbyUI : MonoBehaviour
     public void ChatInputFieldPosChange()
     {
         chatInputField.transform.position = chatInputFieldPos1.position;
-        logChat.TryGetComponent<RectTransform>(out RectTransform re);
-        re.sizeDelta = logChatSize[0];
+        logChat.TryGetComponent<RectTransform>(out RectTransform logRect);
+        logRect.sizeDelta = logChatSize[0];
 
         switch (currentScreenState)
         {
@@ -3831,8 +3831,8 @@ public class OnlineLobbyUI : MonoBehaviour
     {
         //keyboard current position is bottom
         chatInputField.transform.position = chatInputFieldPos1.position;
-        logChat.TryGetComponent<RectTransform>(out RectTransform re);
-        re.sizeDelta = logChatSize[0];
+        logChat.TryGetComponent<RectTransform>(out RectTransform logRect);
+        logRect.sizeDelta = logChatSize[0];
         Game_Mgr.Instance.keyboard_online.gameObject.SetActive(false);
     }
     #endregion
