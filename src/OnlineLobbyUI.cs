@@ -1538,12 +1538,12 @@ public class OnlineLobbyUI : MonoBehaviour
         });
     }
 
-    public void SetMatchMakingStatusGameOBJ_SetActive(bool b)
+    public void SetMatchMakingStatusGameOBJ_SetActive(bool isMatchmaking)
     {
         // Sets the local matchmaking flag as well as the status text's visibility, so calling this
         // also ends the polling loop.
-        this.isMatchmaking = b;
-        matchmakingStatusText.gameObject.SetActive(b);
+        this.isMatchmaking = isMatchmaking;
+        matchmakingStatusText.gameObject.SetActive(isMatchmaking);
     }
 
     private void OnMatchmakingFound(RoomData room)
