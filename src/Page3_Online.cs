@@ -363,16 +363,14 @@ public class Page3_Online : MonoBehaviour
     private void OnReturnToRoomClicked()
     {
         Debug.Log("[PAGE3_ONLINE] Return to room button clicked");
-        OnlineGameManager m = OnlineGameManager.Instance;
-        m?.RequestReturnToRoom();
+        OnlineGameManager.Instance?.RequestReturnToRoom();
         SoundMgr.Instance.Play_UIsound(SoundMgr.eUI_SOUND.eUI_SOUND_BTN);
     }
 
     private void OnLeaveToLobbyClicked()
     {
         Debug.Log("[PAGE3_ONLINE] Leave to lobby button clicked");
-        OnlineGameManager m = OnlineGameManager.Instance;
-        m?.LeaveToLobby();
+        OnlineGameManager.Instance?.LeaveToLobby();
         SoundMgr.Instance.Play_UIsound(SoundMgr.eUI_SOUND.eUI_SOUND_BTN);
     }
 
