@@ -32,12 +32,12 @@ public class OnlineGameManager : MonoBehaviour
 
     // ========== Game State ==========
     // Total rounds (synced from server via GamePreparingData)
-    public int TotalRounds { get; private set; } = 2;
+    public int TotalRounds { get; private set; } = OnlineDefine.TOTAL_ROUNDS;
     public int CurrentRound { get; private set; } = 0;
-    public int ShotsPerRound { get; private set; } = 5; // synced from server
+    public int ShotsPerRound { get; private set; } = OnlineDefine.SHOTS_PER_ROUND; // synced from server
     public int MyShotCount { get; private set; } = 0;
     public float RoundTimeRemaining { get; private set; } = 0f;
-    public float RoundTotalTime { get; private set; } = 60f; // synced from server
+    public float RoundTotalTime { get; private set; } = OnlineDefine.ROUND_TIME; // synced from server
 
     // ========== Score State ==========
     public Dictionary<int, float> PlayerScores { get; private set; } = new Dictionary<int, float>();

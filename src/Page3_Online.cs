@@ -876,7 +876,7 @@ public class Page3_Online : MonoBehaviour
         // Fill timer update
         if (roundTimerFill != null)
         {
-            float totalTime = OnlineGameManager.Instance?.RoundTotalTime ?? 60f;
+            float totalTime = OnlineGameManager.Instance?.RoundTotalTime ?? OnlineDefine.ROUND_TIME;
             float fillAmount = timeRemaining / totalTime;
             roundTimerFill.fillAmount = fillAmount;
 
