@@ -1378,17 +1378,17 @@ public class Page3_Online : MonoBehaviour
     }
     private float CenterScoreCal(float d)
     {
-        float _score = 0;
+        float score = 0;
 
         if (d < 3f)
         {
-            _score = 10.9f;
+            score = 10.9f;
         }
         else
         {
-            _score = 10.9f - (d * 0.036f);
+            score = 10.9f - (d * 0.036f);
         }
-        return _score;
+        return score;
     }
 
     #endregion
