@@ -363,16 +363,14 @@ public class Page3_Online : MonoBehaviour
     private void OnReturnToRoomClicked()
     {
         Debug.Log("[PAGE3_ONLINE] Return to room button clicked");
-        OnlineGameManager m = OnlineGameManager.Instance;
-        m?.RequestReturnToRoom();
+        OnlineGameManager.Instance?.RequestReturnToRoom();
         SoundMgr.Instance.Play_UIsound(SoundMgr.eUI_SOUND.eUI_SOUND_BTN);
     }
 
     private void OnLeaveToLobbyClicked()
     {
         Debug.Log("[PAGE3_ONLINE] Leave to lobby button clicked");
-        OnlineGameManager m = OnlineGameManager.Instance;
-        m?.LeaveToLobby();
+        OnlineGameManager.Instance?.LeaveToLobby();
         SoundMgr.Instance.Play_UIsound(SoundMgr.eUI_SOUND.eUI_SOUND_BTN);
     }
 
@@ -589,9 +587,9 @@ public class Page3_Online : MonoBehaviour
                 // Opponent identification name display
                 opponentTargets[opponentIndex].OnlineProfileActive(player.name);
                 
-                Color p = playerBulletColors[scoreboardItemsCache[player.id].playerIndex];
-                p.a = 1.0f;
-                opponentTargets[opponentIndex].SetBgColor(p);
+                Color bgColor = playerBulletColors[scoreboardItemsCache[player.id].playerIndex];
+                bgColor.a = 1.0f;
+                opponentTargets[opponentIndex].SetBgColor(bgColor);
 
                 // Show CloseupTarget
                 opponentTargets[opponentIndex].gameObject.SetActive(true);
@@ -637,14 +635,14 @@ public class Page3_Online : MonoBehaviour
         Define.bTargetSet = false;
         Define.bBtnReadyActive = false;
         
-        // Step 1: Execute Target_Range_Set (target movement)
+        // Execute Target_Range_Set (target movement)
         if (Singleton<Target_Range_set>.Instance != null && Target0 != null)
         {
             Debug.Log("[PAGE3_ONLINE] Starting target movement...");
             Singleton<Target_Range_set>.Instance.Target_Range_Set(Target0, 0, Define.selectedRange);
         }
 
-        // Step 2: Wait for target setup completion
+        // Wait for target setup completion
         float waitTime = 0f;
         while (!Define.bTargetSet && waitTime < 10f)
         {
@@ -658,7 +656,7 @@ public class Page3_Online : MonoBehaviour
 
         Debug.Log($"[PAGE3_ONLINE] Target setup complete. bTargetSet: {Define.bTargetSet}");
 
-        // Step 3: Execute Camera_Range_Set (camera distance)
+        // Execute Camera_Range_Set (camera distance)
         if (Define.bTargetSet)
         {
             Define.bTargetSet = false;  // Reset flag (for next round)
@@ -678,7 +676,7 @@ public class Page3_Online : MonoBehaviour
             }
         }
 
-        // Step 4: Wait for camera setup completion
+        // Wait for camera setup completion
         waitTime = 0f;
         while (!Define.bBtnReadyActive && waitTime < 5f)
         {
@@ -692,7 +690,7 @@ public class Page3_Online : MonoBehaviour
 
         yield return new WaitForSeconds(0.5f);  // Wait for camera setup to stabilize shortly
 
-        // Step 5: Restore status indicator
+        // Restore status indicator
         if (txt_statusIndicator != null)
         {
             txt_statusIndicator.text = Loc.Get("game.prepare");
@@ -704,7 +702,7 @@ public class Page3_Online : MonoBehaviour
         SoundMgr.Instance.Play_Eftsound(SoundMgr.eEFT_SOUND.eEFT_SOUND_STANDBY);
         yield return new WaitForSecondsRealtime(2.3f);  // Standby display time
 
-        // Step 6: Send ready_to_play to server
+        // Send ready_to_play to server
         Debug.Log("[PAGE3_ONLINE] Sending ready_to_play to server...");
         
         if (txt_statusIndicator != null)
@@ -878,7 +876,7 @@ public class Page3_Online : MonoBehaviour
         // Fill timer update
         if (roundTimerFill != null)
         {
-            float totalTime = OnlineGameManager.Instance?.RoundTotalTime ?? 60f;
+            float totalTime = OnlineGameManager.Instance?.RoundTotalTime ?? OnlineDefine.ROUND_TIME;
             float fillAmount = timeRemaining / totalTime;
             roundTimerFill.fillAmount = fillAmount;
 
@@ -986,16 +984,16 @@ public class Page3_Online : MonoBehaviour
         if (Text_Timer == null || Text_Timer.Length < 5)
             return;
 
-        int _m = Mathf.CeilToInt(seconds);
-        int minutes = _m / 60;
-        int _seconds = _m % 60;
-        int m_fMilliseconds = (int)((seconds % 1) * 100);
+        int totalSeconds = Mathf.CeilToInt(seconds);
+        int minutes = totalSeconds / 60;
+        int secondsOfMinute = totalSeconds % 60;
+        int hundredths = (int)((seconds % 1) * 100);
 
         Text_Timer[0].text = (minutes / 10).ToString();
         Text_Timer[1].text = (minutes % 10).ToString();
-        Text_Timer[2].text = (_seconds / 10).ToString();
-        Text_Timer[3].text = (_seconds % 10).ToString();
-        Text_Timer[4].text = (m_fMilliseconds / 10).ToString();
+        Text_Timer[2].text = (secondsOfMinute / 10).ToString();
+        Text_Timer[3].text = (secondsOfMinute % 10).ToString();
+        Text_Timer[4].text = (hundredths / 10).ToString();
     }
     #endregion
     #region Player Scoreboard
@@ -1228,65 +1226,65 @@ public class Page3_Online : MonoBehaviour
         shotcount += 1;
         _score = 0;
 
-        GameObject bullet = Define.GetClickGameObject2D(worldpos, missover);
+        GameObject hitObject = Define.GetClickGameObject2D(worldpos, missover);
         RaycastHit hit = Define.GetClickGameObject3D(worldpos);
-        if (bullet == null)
+        if (hitObject == null)
         {
             try
             {
-                bullet = hit.collider.gameObject;
+                hitObject = hit.collider.gameObject;
             }
             catch
             {
-                bullet = null;
+                hitObject = null;
             }
         }
-        Debug.Log($"[ONLINE] Click at {worldpos}, target: {(bullet != null ? bullet.name : "null")}");
+        Debug.Log($"[ONLINE] Click at {worldpos}, target: {(hitObject != null ? hitObject.name : "null")}");
 
-        if (bullet == null)
+        if (hitObject == null)
         {
             SoundMgr.Instance.Play_Eftsound(SoundMgr.eEFT_SOUND.eEFT_SOUND_MissA1);
             om.FireShotWithScore(0, 0, 0);
             return;
         }
 
-        if (bullet.name.Contains("Target"))
+        if (hitObject.name.Contains("Target"))
         {
             if (b_firstHit)
             {
                 b_firstHit = false;
             }
 
-            GameObject bulletcreat = Define.NewCreateBullet(bullet.gameObject.transform, worldpos, missover);
-            bulletcreat.transform.Find("BulletEffect2").transform.Find("Mark").gameObject.SetActive(true);
-            bulletcreat.transform.localScale = new Vector3(0.57f, 0.57f, 0.5f);
-            bulletcreat.transform.localPosition = bulletcreat.transform.localPosition + new Vector3(0, 0, -15f);
+            GameObject newBullet = Define.NewCreateBullet(hitObject.gameObject.transform, worldpos, missover);
+            newBullet.transform.Find("BulletEffect2").transform.Find("Mark").gameObject.SetActive(true);
+            newBullet.transform.localScale = new Vector3(0.57f, 0.57f, 0.5f);
+            newBullet.transform.localPosition = newBullet.transform.localPosition + new Vector3(0, 0, -15f);
 
             int playerIndex = GetPlayerIndex(om.MyPlayerId);
-            ApplyBulletColor(bulletcreat, playerIndex);
+            ApplyBulletColor(newBullet, playerIndex);
 
-            Define.BulletChange(bulletcreat, "BulletEffect2");
+            Define.BulletChange(newBullet, "BulletEffect2");
 
             if (!playerBullets.ContainsKey(om.MyPlayerId))
             {
                 playerBullets[om.MyPlayerId] = new List<GameObject>();
             }
-            playerBullets[om.MyPlayerId].Add(bulletcreat);
+            playerBullets[om.MyPlayerId].Add(newBullet);
 
             // CloseupTarget bullet data addition
             int currentRound = om.CurrentRound;
             int shotIndex = om.MyShotCount + 1;  // Next shot	
             
             // Add my bullet to CloseupTarget
-            AddCloseupBulletData(om.MyPlayerId, bulletcreat.transform.localPosition, currentRound, shotIndex);
+            AddCloseupBulletData(om.MyPlayerId, newBullet.transform.localPosition, currentRound, shotIndex);
             UpdateCloseupTargetForPlayer(om.MyPlayerId);
-            int index = int.Parse(bullet.transform.name.Split('_')[1]);
+            int index = int.Parse(hitObject.transform.name.Split('_')[1]);
 
             if (index != 0)
             {
                 if (index >= 11)
                 {
-                    float _distance = Vector2.Distance(bulletcreat.transform.localPosition, new Vector2(0f, 92.5f));
+                    float _distance = Vector2.Distance(newBullet.transform.localPosition, new Vector2(0f, 92.5f));
                     float sc = CenterScoreCal(_distance);
                     totalscore += sc;
                     _score = sc;
@@ -1307,11 +1305,11 @@ public class Page3_Online : MonoBehaviour
 
             if (Game_Mgr.Instance?.shotGrid != null && centerObj != null)
             {
-                Quaternion _direction = GetBulletDirection(bulletcreat.transform.position, centerObj.transform.position);
+                Quaternion _direction = GetBulletDirection(newBullet.transform.position, centerObj.transform.position);
                 Game_Mgr.Instance.shotGrid.shotInfoAdd(shotcount, _score, _direction);
             }
 
-            Vector3 bulletLocalPos = bulletcreat.transform.localPosition;
+            Vector3 bulletLocalPos = newBullet.transform.localPosition;
             
             SoundMgr.Instance.Play_Eftsound(SoundMgr.eEFT_SOUND.eEFT_SOUND_Hit_A_2);
             UpdateLocalScoreDisplay();
@@ -1380,17 +1378,17 @@ public class Page3_Online : MonoBehaviour
     }
     private float CenterScoreCal(float d)
     {
-        float _score = 0;
+        float score = 0;
 
         if (d < 3f)
         {
-            _score = 10.9f;
+            score = 10.9f;
         }
         else
         {
-            _score = 10.9f - (d * 0.036f);
+            score = 10.9f - (d * 0.036f);
         }
-        return _score;
+        return score;
     }
 
     #endregion
@@ -1467,11 +1465,11 @@ public class Page3_Online : MonoBehaviour
         // Hide existing marks for this player
         if (playerBullets.ContainsKey(shot.playerId))
         {
-            foreach (var Ibullet in playerBullets[shot.playerId])
+            foreach (var oldBullet in playerBullets[shot.playerId])
             {
-                if (Ibullet != null)
+                if (oldBullet != null)
                 {
-                    Transform effect = Ibullet.transform.Find("BulletEffect2");
+                    Transform effect = oldBullet.transform.Find("BulletEffect2");
                     if (effect != null)
                     {
                         Transform mark = effect.Find("Mark");
@@ -2042,11 +2040,11 @@ public class Page3_Online : MonoBehaviour
             {
                 // Check if there are SubRoundText objects in ScorePanel
                 Text[] subRoundTexts = new Text[scorePanel.childCount];
-                for (int i1 = 0; i1 < scorePanel.childCount; i1++)
+                for (int c = 0; c < scorePanel.childCount; c++)
                 {
                     try
                     {
-                        subRoundTexts[i1] = scorePanel.GetChild(i1).transform.GetComponent<Text>();
+                        subRoundTexts[c] = scorePanel.GetChild(c).transform.GetComponent<Text>();
                     }
                     catch
                     {
